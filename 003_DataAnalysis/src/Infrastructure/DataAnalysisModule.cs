@@ -15,7 +15,7 @@ namespace DataAnalysis.Infrastructure
         {
             if (services == null) throw new ArgumentNullException(nameof(services));
 
-            DebugHelper.Log(DebugLevel.Information, "DataAnalysisModule", "Registering DataAnalysis services...");
+            DebugHelper.Log(DebugLevel.Info, "DataAnalysisModule", "Registering DataAnalysis services...");
 
             services.AddSingleton<ITdmsLoaderService, TdmsLoaderService>();
             services.AddSingleton<IAnalysisDataService, TdmsReplayService>();
@@ -44,7 +44,7 @@ namespace DataAnalysis.Infrastructure
                 new LicenseSettingsViewModel(
                     sp.GetRequiredService<ILicenseService>()));
 
-            DebugHelper.Log(DebugLevel.Information, "DataAnalysisModule", "DataAnalysis services registered.");
+            DebugHelper.Log(DebugLevel.Info, "DataAnalysisModule", "DataAnalysis services registered.");
         }
 
         public static DataAnalysisWindow OpenWindow(IServiceProvider serviceProvider)

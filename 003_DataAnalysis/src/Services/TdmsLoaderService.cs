@@ -224,7 +224,7 @@ namespace DataAnalysis.Services
             }
             catch (Exception ex)
             {
-                DebugHelper.Log(DebugLevel.Verbose, "TdmsLoader",
+                DebugHelper.Log(DebugLevel.Trace, "TdmsLoader",
                     "Could not read file metadata: " + ex.Message,
                     "TryReadFileMetadata");
             }
@@ -332,7 +332,7 @@ namespace DataAnalysis.Services
                 }
                 catch (Exception ex)
                 {
-                    DebugHelper.Log(DebugLevel.Verbose, "TdmsLoader",
+                    DebugHelper.Log(DebugLevel.Trace, "TdmsLoader",
                         "Could not read channel timing metadata: " + ex.Message,
                         "LoadChannelData");
                 }

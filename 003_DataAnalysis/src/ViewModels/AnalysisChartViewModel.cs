@@ -278,7 +278,7 @@ namespace DataAnalysis.ViewModels
             }
             else
             {
-                DebugHelper.Log(DebugLevel.Warn, "AnalysisChartViewModel", "No pre-loaded data for channel: " + channel.ChannelName);
+                DebugHelper.Log(DebugLevel.Warning, "AnalysisChartViewModel", "No pre-loaded data for channel: " + channel.ChannelName);
             }
 
             // ---- 訂閱即時資料 ----

@@ -16,7 +16,7 @@ namespace DataReporting.Infrastructure
         {
             if (services == null) throw new ArgumentNullException(nameof(services));
 
-            DebugHelper.Log(DebugLevel.Detailed, nameof(DataReportingModule),
+            DebugHelper.Log(DebugLevel.Debug, nameof(DataReportingModule),
                 "Registering DataReporting services...");
 
             services.AddSingleton<IReportStorageService, ReportStorageService>();
@@ -53,7 +53,7 @@ namespace DataReporting.Infrastructure
                 return vm;
             });
 
-            DebugHelper.Log(DebugLevel.Detailed, nameof(DataReportingModule),
+            DebugHelper.Log(DebugLevel.Debug, nameof(DataReportingModule),
                 "DataReporting services registered.");
         }
 

@@ -32,7 +32,7 @@ namespace DataReporting.Services
                 try
                 {
                     Directory.CreateDirectory(RootFolder);
-                    DebugHelper.Log(DebugLevel.INFO, Category,
+                    DebugHelper.Log(DebugLevel.Info, Category,
                         $"Created reports folder: {RootFolder}");
                 }
                 catch (Exception ex)
@@ -80,7 +80,7 @@ namespace DataReporting.Services
                 // can leave a partial file that Load then reports as unreadable.
                 using (var stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None))
                     _serializer.WriteObject(stream, doc);
-                DebugHelper.Log(DebugLevel.INFO, Category,
+                DebugHelper.Log(DebugLevel.Info, Category,
                     $"Saved report '{doc.Id}' to {path}");
             }
             catch (Exception ex)
@@ -100,7 +100,7 @@ namespace DataReporting.Services
 
             if (!File.Exists(path))
             {
-                DebugHelper.Log(DebugLevel.WARNING, Category,
+                DebugHelper.Log(DebugLevel.Warning, Category,
                     $"Report file not found: {path}");
                 // Null means "not found" here, the same as for a file that could not be read.
                 return null;
@@ -111,7 +111,7 @@ namespace DataReporting.Services
                 using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     var doc = (ReportDocument)_serializer.ReadObject(stream);
-                    DebugHelper.Log(DebugLevel.INFO, Category,
+                    DebugHelper.Log(DebugLevel.Info, Category,
                         $"Loaded report '{id}'");
                     return doc;
                 }
@@ -159,7 +159,7 @@ namespace DataReporting.Services
                 }
             }
 
-            DebugHelper.Log(DebugLevel.INFO, Category,
+            DebugHelper.Log(DebugLevel.Info, Category,
                 $"LoadAll: loaded {list.Count} reports from {RootFolder}");
             return list;
         }
@@ -172,7 +172,7 @@ namespace DataReporting.Services
             // Deleting a missing report is a logged no-op and is not an error.
             if (!File.Exists(path))
             {
-                DebugHelper.Log(DebugLevel.WARNING, Category,
+                DebugHelper.Log(DebugLevel.Warning, Category,
                     $"Delete: file not found for id '{id}'");
                 return;
             }
@@ -180,7 +180,7 @@ namespace DataReporting.Services
             try
             {
                 File.Delete(path);
-                DebugHelper.Log(DebugLevel.INFO, Category,
+                DebugHelper.Log(DebugLevel.Info, Category,
                     $"Deleted report '{id}'");
             }
             catch (Exception ex)

@@ -1,0 +1,10 @@
+namespace DataAcquisition.Services.Caching
+{
+    /// <summary>
+    /// Gives the DataAcquisition settings, read afresh on every call so later changes are seen.
+    /// </summary>
+    public interface IUnifiedCacheService
+    {
+        AppSettings GetAppSettings();
+    }
+}

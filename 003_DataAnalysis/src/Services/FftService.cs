@@ -166,7 +166,7 @@ namespace DataAnalysis.Services
         private static double ApplyWindow(double[] samples, FftWindowType windowType)
         {
             int n = samples.Length;
-            if (windowType == FftWindowType.None || n <= 1)
+            if (windowType == FftWindowType.Rectangular || n <= 1)
                 return n;
 
             double cgSum = 0;

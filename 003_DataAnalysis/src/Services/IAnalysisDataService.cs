@@ -20,7 +20,7 @@ namespace DataAnalysis.Services
         /// <summary>Total duration (TDMS replay only; returns MaxValue for live).</summary>
         TimeSpan TotalDuration { get; }
 
-        /// <summary>Subscribe to processed signal data for a specific channel.</summary>
+        /// <summary>Subscribe to processed signal data for a specific channel; the subscription id is the key later passed to Unsubscribe.</summary>
         void Subscribe(string subscriptionId, SignalProcessingConfig config,
             Action<SignalData> callback);
 
@@ -41,5 +41,25 @@ namespace DataAnalysis.Services
 
         /// <summary>Seek to a specific position (TDMS replay only; no-op for live).</summary>
         void Seek(TimeSpan position);
+
+        TdmsChannelData GetChannelData(string channelName);
+        System.Threading.Tasks.Task<TdmsChannelData> LoadChannelDataDirectAsync(string channelName);
+        double PlaybackSpeed { get; set; }
+        void LoadFile(TdmsFileInfo fileInfo, ITdmsLoaderService loaderService, IProgress<string> progress = null);
+
+        // Range selection for analysis
+        TimeSpan SelectionStart { get; set; }
+        /// <summary>
+        /// Only used for analysis while IsRangeSelectionActive is true.
+        /// </summary>
+        TimeSpan SelectionEnd { get; set; }
+        bool IsRangeSelectionActive { get; set; }
+
+        /// <summary>
+        /// Raised with the new replay position.
+        /// </summary>
+        event EventHandler<TimeSpan> PositionChanged;
+        event EventHandler PlaybackStopped;
+        event EventHandler FileLoaded;
     }
 }

@@ -1,7 +1,7 @@
 namespace DataAnalysis.Services
 {
     /// <summary>
-    /// Load never throws and always returns an instance; Save throws on null.
+    /// Load returns the stored analysis settings, never throws and always returns an instance; Save persists them and throws on null.
     /// </summary>
     public interface IDataAnalysisSettingsService
     {

@@ -139,8 +139,7 @@ namespace DataAnalysis.Services
             if (fileInfo == null) throw new ArgumentNullException(nameof(fileInfo));
             if (loaderService == null) throw new ArgumentNullException(nameof(loaderService));
 
-            // The timer is not stopped here, so a running timer keeps ticking against the new file
-            // with _isRunning already false.
+            _timer.Stop();
             _isRunning = false;
             _fileInfo = fileInfo;
             _loaderService = loaderService;

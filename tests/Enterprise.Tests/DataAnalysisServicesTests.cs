@@ -35,7 +35,7 @@ namespace Enterprise.Tests
         private static string SampleTdms(string name)
         {
             string path = Path.Combine(TestEnvironment.NewFolder(name), "sample.tdms");
-            TdmsTestFile.Sample(T0).Save(path);
+            TdmsTestFile.Sample(T0).Save(path, segments: 2);
             return path;
         }
 

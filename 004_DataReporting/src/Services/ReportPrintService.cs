@@ -674,9 +674,9 @@ namespace DataReporting.Services
             {
                 if (b is SectionHeaderBlock shb && !string.IsNullOrEmpty(shb.Title))
                 {
-                    // Each heading level below 1 adds 20 units of indent. Level 1 sits at 0, level
-                    // 2 at 20 and level 3 at 40.
-                    double indent = (shb.Level - 1) * 20;
+                    // Each heading level below 1 adds 20 units of indent. Levels 0 and 1 sit at 0,
+                    // level 2 at 20 and level 3 at 40.
+                    double indent = Math.Max(0, shb.Level - 1) * 20;
                     double size = shb.Level == 1 ? 11 : shb.Level == 2 ? 10 : 9.5;
                     bool bold = shb.Level == 1;
                     var para = new Paragraph(new Run(shb.Title))

@@ -10,11 +10,11 @@ namespace Enterprise.Tests
         public void GetAppSettings_ReadsProjectsFromTheSettingsFile_AndNoneWithoutIt()
         {
             var cache = new UnifiedCacheService();
+            Directory.CreateDirectory(Path.GetDirectoryName(UnifiedCacheService.SettingsPath)!);
             File.Delete(UnifiedCacheService.SettingsPath);
             Assert.Empty(cache.GetAppSettings().GetProjectNames());
             Assert.Null(cache.GetAppSettings().CurrentProjectName);
 
-            Directory.CreateDirectory(Path.GetDirectoryName(UnifiedCacheService.SettingsPath)!);
             File.WriteAllText(UnifiedCacheService.SettingsPath,
                 "{\"ProjectNames\":[\"Turbine A\",\"Pump 7\"],\"CurrentProjectName\":\"Pump 7\"}");
             try

@@ -42,6 +42,9 @@ namespace DataReporting.Models
         public string Title { get; set; }
 
         [DataMember]
+        public string Description { get; set; }
+
+        [DataMember]
         public List<ChecklistItem> Items { get; set; }
     }
 }

@@ -30,5 +30,8 @@ namespace DataReporting.Models
 
         [DataMember]
         public bool IsSigned { get; set; }
+
+        [DataMember]
+        public string SignatureNote { get; set; }
     }
 }

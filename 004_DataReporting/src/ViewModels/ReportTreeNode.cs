@@ -28,7 +28,7 @@ namespace DataReporting.ViewModels
         /// </summary>
         public Visibility DeleteProjectVisibility =>
             NodeType == ReportTreeNodeType.Project && ProjectInfo != null &&
-            ProjectInfo.Source == ProjectSource.UserCreated
+            ProjectInfo.Source == ProjectSource.DataReporting
                 ? Visibility.Visible
                 : Visibility.Collapsed;
 

@@ -37,6 +37,16 @@ namespace DataReporting.ViewModels.Blocks
         }
 
         /// <summary>
+        /// Block type shown on the block's card in the editor panel.
+        /// </summary>
+        public string BlockTypeDisplay => Model.BlockType.ToString();
+
+        /// <summary>
+        /// Title shown on the block's card; blocks without a title show their type.
+        /// </summary>
+        public virtual string DisplayTitle => BlockTypeDisplay;
+
+        /// <summary>
         /// События для обработки действий пользователя.
         /// </summary>
         public event EventHandler? DeleteRequested;
@@ -71,5 +81,15 @@ namespace DataReporting.ViewModels.Blocks
         /// Вызывается при модификации содержимого блока.
         /// </summary>
         protected void RaiseContentModified() => ContentModified?.Invoke(this, EventArgs.Empty);
+
+        /// <summary>
+        /// DisplayTitle follows the property each block shows as its title.
+        /// </summary>
+        protected override void OnPropertyChanged(string? propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (propertyName is "Title" or "PlainText" or "Caption")
+                base.OnPropertyChanged(nameof(DisplayTitle));
+        }
     }
 }

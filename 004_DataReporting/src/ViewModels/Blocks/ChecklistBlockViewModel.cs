@@ -1,5 +1,6 @@
 using DataReporting.Models;
 using System.Collections.ObjectModel;
+using System.Linq;
 using DataAcquisition.ViewModels;
 
 namespace DataReporting.ViewModels.Blocks
@@ -69,6 +70,8 @@ namespace DataReporting.ViewModels.Blocks
         public RelayCommand AddItemCommand { get; }
         public RelayCommand<ChecklistItemViewModel> RemoveItemCommand { get; }
 
+        public override string DisplayTitle => Title;
+
         public string Title
         {
             get => CheckModel.Title;
@@ -81,10 +84,31 @@ namespace DataReporting.ViewModels.Blocks
             }
         }
 
+        public string Description
+        {
+            get => CheckModel.Description;
+            set
+            {
+                if (CheckModel.Description == value) return;
+                CheckModel.Description = value;
+                OnPropertyChanged(nameof(Description));
+                RaiseContentModified();
+            }
+        }
+
+        public int CheckedCount => Items.Count(i => i.IsChecked);
+        public int TotalCount => Items.Count;
+
         /// <summary>
         /// Exposes the protected base method to the item view-models, which call it on edits.
+        /// Every edit, add and remove also re-announces the counts.
         /// </summary>
-        internal void RaiseContentModified() => base.RaiseContentModified();
+        internal void RaiseContentModified()
+        {
+            OnPropertyChanged(nameof(CheckedCount));
+            OnPropertyChanged(nameof(TotalCount));
+            base.RaiseContentModified();
+        }
 
         private void ExecuteAddItem()
         {

@@ -9,6 +9,8 @@ namespace DataReporting.ViewModels.Blocks
 
         public CoverPageBlockViewModel(CoverPageBlock model) => Model = model;
 
+        public override string DisplayTitle => Title;
+
         /// <summary>
         /// Each setter returns early on an equal value, so no notification fires for no-op edits.
         /// </summary>

@@ -24,6 +24,8 @@ namespace DataReporting.ViewModels.Blocks
             Model = model;
         }
 
+        public override string DisplayTitle => Caption;
+
         public string ChannelName => ImageModel.ChannelName;
         /// <summary>
         /// Fixed pattern, for example 2024-03-05 14:07:09, independent of culture.

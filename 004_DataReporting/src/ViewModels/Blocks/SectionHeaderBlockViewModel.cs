@@ -8,6 +8,8 @@ namespace DataReporting.ViewModels.Blocks
 
         public SectionHeaderBlockViewModel(SectionHeaderBlock model) => Model = model;
 
+        public override string DisplayTitle => Title;
+
         public string Title
         {
             get => SectionModel.Title;

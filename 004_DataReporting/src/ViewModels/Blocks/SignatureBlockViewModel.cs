@@ -1,5 +1,6 @@
 using DataReporting.Models;
 using System.Collections.ObjectModel;
+using System.Linq;
 using DataAcquisition.ViewModels;
 
 namespace DataReporting.ViewModels.Blocks
@@ -52,6 +53,12 @@ namespace DataReporting.ViewModels.Blocks
             set { if (_model.IsSigned == value) return; _model.IsSigned = value; OnPropertyChanged(nameof(IsSigned)); _parent.RaiseContentModified(); }
         }
 
+        public string SignatureNote
+        {
+            get => _model.SignatureNote;
+            set { if (_model.SignatureNote == value) return; _model.SignatureNote = value; OnPropertyChanged(nameof(SignatureNote)); _parent.RaiseContentModified(); }
+        }
+
         public SignatureEntry Model => _model;
     }
 
@@ -82,6 +89,11 @@ namespace DataReporting.ViewModels.Blocks
         public RelayCommand AddEntryCommand { get; }
         public RelayCommand<SignatureEntryViewModel> RemoveEntryCommand { get; }
 
+        public override string DisplayTitle => Title;
+
+        public int SignedCount => Entries.Count(e => e.IsSigned);
+        public int TotalCount => Entries.Count;
+
         public string Title
         {
             get => SigModel.Title;
@@ -95,9 +107,15 @@ namespace DataReporting.ViewModels.Blocks
         }
 
         /// <summary>
-        /// Exposes the protected base method to the entry view-models.
+        /// Exposes the protected base method to the entry view-models. Every edit, add and remove
+        /// also re-announces the counts.
         /// </summary>
-        internal void RaiseContentModified() => base.RaiseContentModified();
+        internal void RaiseContentModified()
+        {
+            OnPropertyChanged(nameof(SignedCount));
+            OnPropertyChanged(nameof(TotalCount));
+            base.RaiseContentModified();
+        }
 
         private void ExecuteAddEntry()
         {

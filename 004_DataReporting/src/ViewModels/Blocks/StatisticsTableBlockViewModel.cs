@@ -40,6 +40,8 @@ namespace DataReporting.ViewModels.Blocks
         public RelayCommand AddRowCommand { get; }
         public RelayCommand<DataRowView> RemoveRowCommand { get; }
 
+        public override string DisplayTitle => Title;
+
         /// <summary>
         /// Optional title displayed above the table in the report.
         /// Setter updates the underlying model and notifies the view.

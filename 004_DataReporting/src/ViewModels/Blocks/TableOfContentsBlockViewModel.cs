@@ -17,6 +17,8 @@ namespace DataReporting.ViewModels.Blocks
         /// </summary>
         public TableOfContentsBlock TocModel => (TableOfContentsBlock)Model;
 
+        public override string DisplayTitle => Title;
+
         public string Title
         {
             get => TocModel.Title;

@@ -17,6 +17,8 @@ namespace DataReporting.ViewModels.Blocks
             Model = model;
         }
 
+        public override string DisplayTitle => PlainText;
+
         /// <summary>
         /// RTF content of the text block.
         /// Setter updates the underlying model.

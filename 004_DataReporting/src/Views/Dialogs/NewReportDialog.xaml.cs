@@ -257,14 +257,14 @@ namespace DataReporting.Views.Dialogs
                 _ => "📄"
             };
 
-            var iconTxt = new TextBlock
+            var iconTxt = new System.Windows.Controls.TextBlock
             {
                 Text = icon,
                 FontSize = 26,
                 HorizontalAlignment = HorizontalAlignment.Center
             };
 
-            var nameTxt = new TextBlock
+            var nameTxt = new System.Windows.Controls.TextBlock
             {
                 Text = template.Name,
                 FontSize = 11,

@@ -15,6 +15,7 @@ namespace DataReporting.Views
         {
             SettingsViewModel = viewModel;
             InitializeComponent();
+            DataContext = viewModel;
             // Lets the view model close the dialog, for example after its save or cancel commands.
             SettingsViewModel.CloseAction = () => Close();
             // Start on the settings page, matching the radio button checked in the XAML.

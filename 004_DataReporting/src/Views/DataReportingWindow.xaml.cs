@@ -190,6 +190,12 @@ namespace DataReporting.Views
                 _viewModel.SettingsCommand.Execute(null);
         }
 
+        private void BtnRevisionHistory_Click(object sender, RoutedEventArgs e)
+        {
+            if (_viewModel.ActiveEditor != null)
+                new RevisionHistoryDialog(_viewModel.ActiveEditor) { Owner = this }.ShowDialog();
+        }
+
         private void MinimizeButton_Click(object sender, RoutedEventArgs e)
             => WindowState = WindowState.Minimized;
 

@@ -170,7 +170,7 @@ namespace DataReporting.ViewModels
 
             ReportsFolder = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-                "DataAcquisition", "Reports");
+                "SolriVik", "Reports");
 
             // Load settings
             LoadSettings();

@@ -66,6 +66,7 @@ namespace DataReporting.ViewModels
             // With no settings service, the defaults are used and the Light theme is selected.
             var settings = _settingsService?.Load() ?? new DataReportingSettings();
             _selectedTheme = settings.Theme ?? "Light";
+            _currentLanguage = settings.Language ?? _currentLanguage;
 
             AvailableThemes = new List<string> { "Light", "Dark", "Blue" };
 
@@ -129,7 +130,7 @@ namespace DataReporting.ViewModels
 
         /// <summary>
         /// A changed theme is applied at once and saved together with the current language, so both
-        /// settings are written as a pair.
+        /// settings are written as a pair; the other saved settings are kept.
         /// </summary>
         public string SelectedTheme
         {
@@ -139,11 +140,10 @@ namespace DataReporting.ViewModels
                 if (SetProperty(ref _selectedTheme, value))
                 {
                     ThemeManager.Instance.ApplyTheme(value ?? "Light");
-                    _settingsService?.Save(new DataReportingSettings
-                    {
-                        Theme = value ?? "Dark",
-                        Language = _currentLanguage
-                    });
+                    var settings = _settingsService?.Load() ?? new DataReportingSettings();
+                    settings.Theme = value ?? "Dark";
+                    settings.Language = _currentLanguage;
+                    _settingsService?.Save(settings);
                 }
             }
         }
@@ -321,6 +321,18 @@ namespace DataReporting.ViewModels
         public Action<ReportDocument> ShowPrintPreviewDialog { get; set; }
 
         public Func<string, Tuple<string, string, string>> ShowSaveAsTemplateDialog { get; set; }
+
+        /// <summary>
+        /// Called when the window closes: the shared send-to-report service outlives this view model.
+        /// </summary>
+        public override void Cleanup()
+        {
+            if (_sendToReportService != null)
+            {
+                _sendToReportService.ContentReceived -= OnExternalContent;
+                _sendToReportService.ProjectsChanged -= OnDAProjectsChanged;
+            }
+        }
 
         private void OnExternalContent(object sender, SendToReportEventArgs e)
         {
@@ -746,6 +758,7 @@ namespace DataReporting.ViewModels
             {
                 doc.Title = result.Title.Trim();
             }
+            doc.Reference = result.Reference;
 
             // Keep an existing author; otherwise use the Engineer metadata, then the current user name
             if (string.IsNullOrEmpty(doc.Author))
@@ -838,10 +851,10 @@ namespace DataReporting.ViewModels
         {
             if (node == null || node.ProjectInfo == null) return;
 
+            var oldName = node.ProjectInfo.Name;
             var result = ShowProjectSettingsDialog?.Invoke(node.ProjectInfo);
             if (result == null) return;
 
-            var oldName = node.ProjectInfo.Name;
             node.ProjectInfo.Name = result.Name;
             node.ProjectInfo.CompanyLogoPath = result.CompanyLogoPath;
             node.ProjectInfo.ClientLogoPath = result.ClientLogoPath;
@@ -1146,7 +1159,7 @@ namespace DataReporting.ViewModels
 
                 // This fails when no handler is registered for mailto. The catch turns that into a
                 // status message.
-                System.Diagnostics.Process.Start($"mailto:?subject={subject}&body={body}");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo($"mailto:?subject={subject}&body={body}") { UseShellExecute = true });
                 StatusMessage = "Email draft opened. Please attach the PDF.";
             }
             catch

@@ -13,6 +13,7 @@ namespace DataReporting.ViewModels
         public bool Confirmed { get; set; }
         public string TemplateId { get; set; }
         public string Title { get; set; }
+        public string Reference { get; set; }
         public ReportMetadata Metadata { get; set; }
         public string Language { get; set; }
         public bool IncludeToc { get; set; }

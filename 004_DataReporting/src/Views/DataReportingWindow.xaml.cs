@@ -50,10 +50,10 @@ namespace DataReporting.Views
                 settingsVm.SettingsSaved += (s, e) =>
                 {
                     // Reload from the settings service after a save, so theme and language come
-                    // from what was stored.
+                    // from what was stored. The language goes first: the theme setter saves it.
                     var reloaded = _settingsService.Load();
-                    viewModel.SelectedTheme    = reloaded.Theme;
                     viewModel.CurrentLanguage  = reloaded.Language;
+                    viewModel.SelectedTheme    = reloaded.Theme;
                 };
                 settingsVm.LicenseChanged += (s, e) =>
                     _viewModel.RefreshLicenseState();
@@ -82,6 +82,7 @@ namespace DataReporting.Views
                     Confirmed   = true,
                     TemplateId  = dlg.SelectedTemplateId ?? string.Empty,
                     Title       = dlg.ReportTitle        ?? string.Empty,
+                    Reference   = dlg.ReportReference    ?? string.Empty,
                     Language    = dlg.SelectedLanguage   ?? "EN",
                     IncludeToc  = dlg.IncludeToc,
                     ProjectId   = dlg.SelectedProjectId,
@@ -163,6 +164,7 @@ namespace DataReporting.Views
 
         private void OnClosed(object sender, EventArgs e)
         {
+            _viewModel.Cleanup();
             // Nothing has been captured if the window closes before Loaded ran.
             if (!string.IsNullOrEmpty(_savedDaTheme))
                 ThemeManager.Instance.ApplyTheme(_savedDaTheme);

@@ -42,10 +42,9 @@ public partial class StatisticsTableBlockView : System.Windows.Controls.UserCont
         // Non-text columns, such as checkbox columns for boolean data, keep their default styles.
         if (e.Column is not DataGridTextColumn col) return;
 
-        // A column name containing "/" would be read as a property path by the default binding.
-        // The indexer form makes it bind to the column by its exact name.
-        if (e.PropertyName.Contains("/"))
-            col.Binding = new Binding($"[{e.PropertyName}]");
+        // A column name with "/", "." or "(" would be read as a property path by the default
+        // binding. The indexer form makes it bind to the column by its exact name.
+        col.Binding = new Binding($"[{e.PropertyName}]");
 
         col.EditingElementStyle = BuildEditingStyle();
         col.ElementStyle = BuildDisplayStyle();

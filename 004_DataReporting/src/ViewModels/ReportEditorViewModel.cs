@@ -137,7 +137,6 @@ namespace DataReporting.ViewModels
 
         private void DeleteBlock(BlockViewModel block)
         {
-            if (block == null) return;
             Change(Blocks.Where(b => b != block).ToList());
         }
 

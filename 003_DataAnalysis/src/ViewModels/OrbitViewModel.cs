@@ -130,6 +130,12 @@ namespace DataAnalysis.ViewModels
                 SelectedChannelY = AvailableChannels.FirstOrDefault(c => c.ChannelName == prevYName);
         }
 
+        /// <summary>
+        /// The data service keys channels by "Group/Channel" (the bare name when there is no group).
+        /// </summary>
+        private static string ChannelKey(ChannelViewModel ch) =>
+            string.IsNullOrEmpty(ch.GroupName) ? ch.ChannelName : ch.GroupName + "/" + ch.ChannelName;
+
         private bool CanCompute()
         {
             return _dataService != null && _selectedChannelX != null && _selectedChannelY != null && !_isComputing;
@@ -177,8 +183,8 @@ namespace DataAnalysis.ViewModels
                 // a direct file load.
                 while (waited < 3000)
                 {
-                    dataX = _dataService.GetChannelData(chX.ChannelName);
-                    dataY = _dataService.GetChannelData(chY.ChannelName);
+                    dataX = _dataService.GetChannelData(ChannelKey(chX));
+                    dataY = _dataService.GetChannelData(ChannelKey(chY));
                     if (dataX != null && dataX.Values != null && dataX.Values.Length > 0 &&
                         dataY != null && dataY.Values != null && dataY.Values.Length > 0)
                         break;
@@ -193,12 +199,12 @@ namespace DataAnalysis.ViewModels
                 if (dataX == null || dataX.Values == null || dataX.Values.Length == 0)
                 {
                     StatusText = $"Loading '{chX.DisplayName}' from file...";
-                    dataX = await _dataService.LoadChannelDataDirectAsync(chX.ChannelName);
+                    dataX = await _dataService.LoadChannelDataDirectAsync(ChannelKey(chX));
                 }
                 if (dataY == null || dataY.Values == null || dataY.Values.Length == 0)
                 {
                     StatusText = $"Loading '{chY.DisplayName}' from file...";
-                    dataY = await _dataService.LoadChannelDataDirectAsync(chY.ChannelName);
+                    dataY = await _dataService.LoadChannelDataDirectAsync(ChannelKey(chY));
                 }
 
                 // Check if channels changed while loading

@@ -22,6 +22,7 @@ namespace DataAnalysis.Views
             SettingsViewModel = settingsViewModel
                                     ?? new DataAnalysisSettingsViewModel(new DataAnalysisSettingsService());
             InitializeComponent();
+            DataContext = SettingsViewModel;
 
             _licenseViewModel = licenseViewModel;
             if (licenseViewModel != null)

@@ -73,7 +73,7 @@ namespace DataAnalysis.ViewModels
 
             OpenFileCommand = new RelayCommand(ExecuteOpenFile, () => !IsBusy);
             AddChannelCommand = new RelayCommand<ChannelViewModel>(ExecuteAddChannel, CanAddChannel);
-            RemoveChannelCommand = new RelayCommand<ChannelViewModel>(ch => { Chart.RemoveChannel(ch); if (ch != null) ch.LineBrush = null; });
+            RemoveChannelCommand = new RelayCommand<ChannelViewModel>(ch => { Chart.RemoveChannel(ch); if (ch != null) ch.LineBrush = null!; });
             FitYCommand = new RelayCommand(() => Chart.FitY());
             PlayCommand = new RelayCommand(() => { _dataService.Play(); IsPlaying = _dataService.IsRunning; }, () => _fileInfo != null && CanUseTimeline);
             PauseCommand = new RelayCommand(() => { _dataService.Pause(); IsPlaying = false; }, () => _fileInfo != null && CanUseTimeline);

@@ -101,7 +101,8 @@ namespace DataAnalysis.Views
             var settingsViewModel = new DataAnalysisSettingsViewModel(new DataAnalysisSettingsService());
             settingsViewModel.SettingsSaved += (s, args) => _viewModel.ApplySettings(
                 settingsViewModel.DefaultPlaybackSpeed, settingsViewModel.AutoPlayOnOpen, settingsViewModel.DefaultTdmsFolder);
-            DataAnalysisSettingsWindow.ShowSettings(_licenseViewModel, settingsViewModel, this);
+            // The settings window takes a null licence view model and then stays on its licence page.
+            DataAnalysisSettingsWindow.ShowSettings(_licenseViewModel!, settingsViewModel, this);
             _viewModel.RefreshLicenseState();
         }
 

@@ -510,7 +510,7 @@ namespace DataAnalysis.Services
         /// when two groups have the same channel name (e.g. both have "X").
         /// Ungrouped channels use bare ChannelName.
         /// </summary>
-        private static string BuildChannelKey(TdmsChannelInfo ch)
+        internal static string BuildChannelKey(TdmsChannelInfo ch)
         {
             // An empty group name gives the bare channel name, so ungrouped channels and
             // subscriber names can match the cache key directly.

@@ -213,7 +213,7 @@ namespace DataAnalysis.ViewModels
             var brush = new System.Windows.Media.SolidColorBrush(color);
 
             // 已載入的頻道資料快照（用來決定 FIFO 容量及預填資料）
-            var preloaded = _dataService.GetChannelData(BuildChannelKey(channel));
+            var preloaded = _dataService.GetChannelData(TdmsReplayService.BuildChannelKey(channel.Info));
             // The FIFO capacity is the preloaded sample count plus 1000 spare slots. Example:
             // 50,000 loaded samples give a capacity of 51,000. With no loaded data the fallback of
             // 600,000 is used.
@@ -284,7 +284,7 @@ namespace DataAnalysis.ViewModels
             // ---- 訂閱即時資料 ----
             var config = new SignalProcessingConfig
             {
-                ChannelName = BuildChannelKey(channel),
+                ChannelName = TdmsReplayService.BuildChannelKey(channel.Info),
                 WindowSize = 2000
             };
 
@@ -471,13 +471,7 @@ namespace DataAnalysis.ViewModels
         /// groups get distinct ids.
         /// </summary>
         private static string BuildSubscriptionId(ChannelViewModel ch) =>
-            $"analysis_{BuildChannelKey(ch)}";
-
-        /// <summary>
-        /// The data service keys channels by "Group/Channel" (the bare name when there is no group).
-        /// </summary>
-        private static string BuildChannelKey(ChannelViewModel ch) =>
-            string.IsNullOrEmpty(ch.GroupName) ? ch.ChannelName : ch.GroupName + "/" + ch.ChannelName;
+            $"analysis_{TdmsReplayService.BuildChannelKey(ch.Info)}";
 
         // ============================================================
         // Plot settings

@@ -130,12 +130,6 @@ namespace DataAnalysis.ViewModels
                 SelectedChannelY = AvailableChannels.FirstOrDefault(c => c.ChannelName == prevYName);
         }
 
-        /// <summary>
-        /// The data service keys channels by "Group/Channel" (the bare name when there is no group).
-        /// </summary>
-        private static string ChannelKey(ChannelViewModel ch) =>
-            string.IsNullOrEmpty(ch.GroupName) ? ch.ChannelName : ch.GroupName + "/" + ch.ChannelName;
-
         private bool CanCompute()
         {
             return _dataService != null && _selectedChannelX != null && _selectedChannelY != null && !_isComputing;
@@ -183,8 +177,8 @@ namespace DataAnalysis.ViewModels
                 // a direct file load.
                 while (waited < 3000)
                 {
-                    dataX = _dataService.GetChannelData(ChannelKey(chX));
-                    dataY = _dataService.GetChannelData(ChannelKey(chY));
+                    dataX = _dataService.GetChannelData(TdmsReplayService.BuildChannelKey(chX.Info));
+                    dataY = _dataService.GetChannelData(TdmsReplayService.BuildChannelKey(chY.Info));
                     if (dataX != null && dataX.Values != null && dataX.Values.Length > 0 &&
                         dataY != null && dataY.Values != null && dataY.Values.Length > 0)
                         break;
@@ -199,12 +193,12 @@ namespace DataAnalysis.ViewModels
                 if (dataX == null || dataX.Values == null || dataX.Values.Length == 0)
                 {
                     StatusText = $"Loading '{chX.DisplayName}' from file...";
-                    dataX = await _dataService.LoadChannelDataDirectAsync(ChannelKey(chX));
+                    dataX = await _dataService.LoadChannelDataDirectAsync(TdmsReplayService.BuildChannelKey(chX.Info));
                 }
                 if (dataY == null || dataY.Values == null || dataY.Values.Length == 0)
                 {
                     StatusText = $"Loading '{chY.DisplayName}' from file...";
-                    dataY = await _dataService.LoadChannelDataDirectAsync(ChannelKey(chY));
+                    dataY = await _dataService.LoadChannelDataDirectAsync(TdmsReplayService.BuildChannelKey(chY.Info));
                 }
 
                 // Check if channels changed while loading

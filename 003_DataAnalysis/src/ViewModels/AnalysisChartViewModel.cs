@@ -471,7 +471,7 @@ namespace DataAnalysis.ViewModels
         /// groups get distinct ids.
         /// </summary>
         private static string BuildSubscriptionId(ChannelViewModel ch) =>
-            $"analysis_{TdmsReplayService.BuildChannelKey(ch.Info)}";
+            $"analysis_{(string.IsNullOrEmpty(ch.GroupName) ? ch.ChannelName : ch.GroupName + "/" + ch.ChannelName)}";
 
         // ============================================================
         // Plot settings

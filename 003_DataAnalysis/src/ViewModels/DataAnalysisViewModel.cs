@@ -45,7 +45,6 @@ namespace DataAnalysis.ViewModels
         private string _statusText = "Open a TDMS file to start.";
         private bool _isBusy;
         private bool _isComputing;
-        private bool _isPlaying;
         private bool _isScrollLocked;
         private double _positionSeconds;
         private ChannelViewModel? _selectedChannel;
@@ -75,15 +74,14 @@ namespace DataAnalysis.ViewModels
             AddChannelCommand = new RelayCommand<ChannelViewModel>(ExecuteAddChannel, CanAddChannel);
             RemoveChannelCommand = new RelayCommand<ChannelViewModel>(ch => { Chart.RemoveChannel(ch); if (ch != null) ch.LineBrush = null!; });
             FitYCommand = new RelayCommand(() => Chart.FitY());
-            PlayCommand = new RelayCommand(() => { _dataService.Play(); IsPlaying = _dataService.IsRunning; }, () => _fileInfo != null && CanUseTimeline);
-            PauseCommand = new RelayCommand(() => { _dataService.Pause(); IsPlaying = false; }, () => _fileInfo != null && CanUseTimeline);
-            StopCommand = new RelayCommand(() => { _dataService.Stop(); IsPlaying = false; }, () => _fileInfo != null && CanUseTimeline);
+            PlayCommand = new RelayCommand(() => _dataService.Play(), () => _fileInfo != null && CanUseTimeline);
+            PauseCommand = new RelayCommand(() => _dataService.Pause(), () => _fileInfo != null && CanUseTimeline);
+            StopCommand = new RelayCommand(() => _dataService.Stop(), () => _fileInfo != null && CanUseTimeline);
             ComputeFftCommand = new RelayCommand(ExecuteComputeFft, () => CanComputeFor(CanUseFft));
             ComputeSpectrogramCommand = new RelayCommand(ExecuteComputeSpectrogram, () => CanComputeFor(CanUseSpectrogram));
             ComputeEnvelopeCommand = new RelayCommand(ExecuteComputeEnvelope, () => CanComputeFor(CanUseEnvelope));
 
             _dataService.PositionChanged += OnPositionChanged;
-            _dataService.PlaybackStopped += (s, e) => IsPlaying = false;
 
             DataAnalysisSettings settings = new DataAnalysisSettingsService().Load();
             ApplySettings(settings.DefaultPlaybackSpeed, settings.AutoPlayOnOpen, settings.DefaultTdmsFolder);
@@ -149,11 +147,6 @@ namespace DataAnalysis.ViewModels
         public ICommand PauseCommand { get; }
         public ICommand StopCommand { get; }
 
-        public bool IsPlaying
-        {
-            get => _isPlaying;
-            private set => SetProperty(ref _isPlaying, value);
-        }
 
         public double DurationSeconds => _dataService.TotalDuration.TotalSeconds;
 
@@ -236,8 +229,6 @@ namespace DataAnalysis.ViewModels
         public bool IsLicensed =>
             _licenseService?.IsFeatureEnabled(LicenseConstants.FEATURE_DATA_ANALYSIS) ?? false;
 
-        public bool IsNotLicensed => !IsLicensed;
-
         public bool CanUseMultiChannel => IsFeatureEnabled(LicenseConstants.FEATURE_ANALYSIS_MULTICHANNEL);
         public bool CanUseTimeline => IsFeatureEnabled(LicenseConstants.FEATURE_ANALYSIS_TIMELINE);
         public bool CanUseSyncCursor => IsFeatureEnabled(LicenseConstants.FEATURE_ANALYSIS_SYNC_CURSOR);
@@ -259,14 +250,7 @@ namespace DataAnalysis.ViewModels
         /// </summary>
         public void RefreshLicenseState()
         {
-            foreach (string name in new[]
-            {
-                nameof(IsLicensed), nameof(IsNotLicensed), nameof(CanUseMultiChannel), nameof(CanUseTimeline),
-                nameof(CanUseSyncCursor), nameof(CanUseStatistics), nameof(CanUseOrbit), nameof(CanUseFft),
-                nameof(CanUseTrend), nameof(CanUseSpectrogram), nameof(CanUseEnvelope), nameof(CanUseOrderTracking),
-                nameof(CanUseCampbell), nameof(CanUseDataTable), nameof(CanUseReprocessing), nameof(CanExportCsv)
-            })
-                OnPropertyChanged(name);
+            OnPropertyChanged(string.Empty);
             CommandManager.InvalidateRequerySuggested();
         }
 
@@ -339,7 +323,7 @@ namespace DataAnalysis.ViewModels
                 foreach (ChannelViewModel ch in Channels)
                 {
                     StatusText = "Loading " + ch.DisplayName + "...";
-                    TdmsChannelData loaded = await _dataService.LoadChannelDataDirectAsync(ChannelKey(ch));
+                    TdmsChannelData loaded = await _dataService.LoadChannelDataDirectAsync(TdmsReplayService.BuildChannelKey(ch.Info));
                     if (loaded != null)
                         data.Add(loaded);
                 }
@@ -354,12 +338,12 @@ namespace DataAnalysis.ViewModels
                 }
                 _fileStart = first ?? info.StartTime ?? DateTime.MinValue;
 
-                if (CanUseDataTable) DataTable.LoadData(data);
+                DataTable.LoadData(data);
                 Campbell.SetChannels(data);
                 OrderTracking.SetChannels(data);
                 Reprocessing.SetChannels(data);
-                if (CanUseTrend) Trend.ComputeFor(data);
-                if (CanUseStatistics) Statistics.ComputeFor(data);
+                Trend.ComputeFor(data);
+                Statistics.ComputeFor(data);
                 if (first.HasValue && last.HasValue)
                     Chart.ZoomToRange(first.Value, last.Value);
 
@@ -367,10 +351,7 @@ namespace DataAnalysis.ViewModels
                 StatusText = $"{info.FileName}: {Channels.Count} channel(s), {data.Count} loaded";
 
                 if (_autoPlayOnOpen && CanUseTimeline)
-                {
                     _dataService.Play();
-                    IsPlaying = _dataService.IsRunning;
-                }
             }
             catch (Exception ex)
             {
@@ -410,8 +391,7 @@ namespace DataAnalysis.ViewModels
         private void OnPlotRequested(object? sender, PlotRequestedEventArgs e)
         {
             Chart.ZoomToRange(e.Start, e.End);
-            if (CanUseStatistics)
-                Statistics.ComputeFor(_channelData, e.Start, e.End);
+            Statistics.ComputeFor(_channelData, e.Start, e.End);
         }
 
         // ── Time chart ────────────────────────────────────────────────────────
@@ -456,7 +436,7 @@ namespace DataAnalysis.ViewModels
             StatusText = analysis + " of " + ch.DisplayName + "...";
             try
             {
-                TdmsChannelData data = await _dataService.LoadChannelDataDirectAsync(ChannelKey(ch));
+                TdmsChannelData data = await _dataService.LoadChannelDataDirectAsync(TdmsReplayService.BuildChannelKey(ch.Info));
                 if (data == null)
                 {
                     StatusText = "No data for " + ch.DisplayName + ".";
@@ -575,11 +555,5 @@ namespace DataAnalysis.ViewModels
                 StrokeThickness = 1,
                 AntiAliasing = true
             };
-
-        /// <summary>
-        /// The data service keys channels by "Group/Channel" (the bare name when there is no group).
-        /// </summary>
-        private static string ChannelKey(ChannelViewModel ch) =>
-            string.IsNullOrEmpty(ch.GroupName) ? ch.ChannelName : ch.GroupName + "/" + ch.ChannelName;
     }
 }

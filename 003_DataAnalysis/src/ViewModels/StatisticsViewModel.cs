@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using DataAcquisition.Helpers;
 using DataAcquisition.ViewModels;
 using DataAnalysis.Services;
 using Microsoft.Win32;
@@ -18,13 +17,12 @@ namespace DataAnalysis.ViewModels
         private readonly IStatisticsService _statisticsService;
         private IEnumerable<TdmsChannelData>? _channels;
         private string _statusText = "Open a file to see its statistics.";
-        private bool _hasData;
 
         public StatisticsViewModel(IStatisticsService statisticsService)
         {
             _statisticsService = statisticsService ?? throw new ArgumentNullException(nameof(statisticsService));
             WholeFileCommand = new RelayCommand(() => ComputeFor(_channels), () => _channels != null);
-            ExportCsvCommand = new RelayCommand(ExecuteExportCsv, () => HasData);
+            ExportCsvCommand = new RelayCommand(ExecuteExportCsv, () => Statistics.Count > 0);
         }
 
         public ObservableCollection<ChannelStatistics> Statistics { get; } = new ObservableCollection<ChannelStatistics>();
@@ -33,12 +31,6 @@ namespace DataAnalysis.ViewModels
         {
             get => _statusText;
             private set => SetProperty(ref _statusText, value);
-        }
-
-        public bool HasData
-        {
-            get => _hasData;
-            private set => SetProperty(ref _hasData, value);
         }
 
         /// <summary>Recomputes the rows over the whole file.</summary>
@@ -63,8 +55,7 @@ namespace DataAnalysis.ViewModels
                     Statistics.Add(row);
             }
 
-            HasData = Statistics.Count > 0;
-            if (!HasData)
+            if (Statistics.Count == 0)
                 StatusText = "No statistics.";
             else if (rangeStart.HasValue && rangeEnd.HasValue)
                 StatusText = $"Range {rangeStart.Value:HH:mm:ss.fff} - {rangeEnd.Value:HH:mm:ss.fff}";
@@ -92,7 +83,7 @@ namespace DataAnalysis.ViewModels
             }
             catch (Exception ex)
             {
-                DebugHelper.LogException(nameof(StatisticsViewModel), ex, "ExportCsv");
+                // StatisticsService has logged the error.
                 StatusText = "Export failed: " + ex.Message;
             }
         }

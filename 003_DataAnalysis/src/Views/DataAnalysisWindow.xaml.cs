@@ -48,7 +48,6 @@ namespace DataAnalysis.Views
             AddChartMenu(CampbellChart, "Campbell diagram");
             AddChartMenu(OrderChart, "Order tracking");
 
-            viewModel.RefreshLicenseState();
             Closed += OnClosed;
         }
 
@@ -93,8 +92,8 @@ namespace DataAnalysis.Views
             TableView.SetCursorsEnabled(((CheckBox)sender).IsChecked == true);
 
         /// <summary>
-        /// Opens the settings with the licence page; saved settings are taken into use and the
-        /// licence state is read again once the modal window has closed.
+        /// Opens the settings with the licence page; saved settings are taken into use (a licence
+        /// change reaches the view model through LicenseStatusChanged).
         /// </summary>
         private void BtnSettings_Click(object sender, RoutedEventArgs e)
         {
@@ -103,7 +102,6 @@ namespace DataAnalysis.Views
                 settingsViewModel.DefaultPlaybackSpeed, settingsViewModel.AutoPlayOnOpen, settingsViewModel.DefaultTdmsFolder);
             // The settings window takes a null licence view model and then stays on its licence page.
             DataAnalysisSettingsWindow.ShowSettings(_licenseViewModel!, settingsViewModel, this);
-            _viewModel.RefreshLicenseState();
         }
 
         private void TitleBar_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

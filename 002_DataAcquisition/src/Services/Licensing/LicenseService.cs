@@ -60,7 +60,7 @@ namespace DataAcquisition.Services.Licensing
         /// Follows the clock: a licence or trial that passes its date while running reads as expired.
         /// </summary>
         public bool IsExpired => _currentLicense != null && _currentLicense.Status != LicenseStatus.Invalid
-                                 && _currentLicense.ExpirationDate <= DateTime.Now;
+                                 && _currentLicense.IsExpired;
 
         public bool CanUseFullFeatures => IsLicensed;
 
@@ -291,7 +291,7 @@ namespace DataAcquisition.Services.Licensing
                 reason = $"This license was issued for another machine ({info.MachineId}). The ID of this machine is {machineId}.";
                 return LicenseStatus.Invalid;
             }
-            if (info.ExpirationDate <= DateTime.Now)
+            if (info.IsExpired)
             {
                 reason = $"This license expired on {info.ExpirationDate:yyyy-MM-dd}.";
                 return LicenseStatus.Expired;
@@ -361,7 +361,8 @@ namespace DataAcquisition.Services.Licensing
 
         private LicenseInfo CreateTrial(DateTime start)
         {
-            bool expired = start.AddDays(LicenseConstants.TRIAL_DAYS) <= DateTime.Now;
+            DateTime end = start.AddDays(LicenseConstants.TRIAL_DAYS);
+            bool expired = end < DateTime.Now;
             return new LicenseInfo
             {
                 LicenseId = "TRIAL",
@@ -370,7 +371,7 @@ namespace DataAcquisition.Services.Licensing
                 LicensedTo = "Not registered",
                 LicenseName = "Trial Edition",
                 IssueDate = start,
-                ExpirationDate = start.AddDays(LicenseConstants.TRIAL_DAYS),
+                ExpirationDate = end,
                 EnabledFeatures = expired ? new List<string>() : LicenseConstants.TRIAL_FEATURES.ToList(),
                 Status = expired ? LicenseStatus.Expired : LicenseStatus.Trial
             };
@@ -385,7 +386,7 @@ namespace DataAcquisition.Services.Licensing
 
         private static bool IsUsable([NotNullWhen(true)] LicenseInfo? license) =>
             license != null && (license.Status == LicenseStatus.Active || license.Status == LicenseStatus.Trial)
-            && license.ExpirationDate > DateTime.Now;
+            && !license.IsExpired;
 
         private static LicenseValidationResult Result(bool isValid, string message) =>
             new LicenseValidationResult { IsValid = isValid, Message = message };

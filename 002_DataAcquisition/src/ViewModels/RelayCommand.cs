@@ -7,29 +7,13 @@ namespace DataAcquisition.ViewModels
     /// Command over a parameterless action. CanExecuteChanged fires on RaiseCanExecuteChanged and whenever
     /// WPF requeries commands (CommandManager.RequerySuggested).
     /// </summary>
-    public class RelayCommand : ICommand
+    public class RelayCommand : RelayCommand<object?>
     {
-        private readonly Action _execute;
-        private readonly Func<bool>? _canExecute;
-        private EventHandler? _canExecuteChanged;
-
         public RelayCommand(Action execute, Func<bool>? canExecute = null)
+            : base(_ => execute(), canExecute == null ? null : _ => canExecute())
         {
-            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
-            _canExecute = canExecute;
+            if (execute == null) throw new ArgumentNullException(nameof(execute));
         }
-
-        public event EventHandler? CanExecuteChanged
-        {
-            add { _canExecuteChanged += value; CommandManager.RequerySuggested += value; }
-            remove { _canExecuteChanged -= value; CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object? parameter) => _canExecute == null || _canExecute();
-
-        public void Execute(object? parameter) => _execute();
-
-        public void RaiseCanExecuteChanged() => _canExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     /// <summary>

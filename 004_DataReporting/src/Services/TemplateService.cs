@@ -285,7 +285,8 @@ namespace DataReporting.Services
                 {
                     Id    = Guid.NewGuid().ToString(),
                     Order = cl.Order,
-                    Title = cl.Title
+                    Title = cl.Title,
+                    Description = cl.Description
                 };
                 // Items are copied one by one into copy.Items. This relies on the ChecklistBlock
                 // constructor creating that collection.
@@ -318,7 +319,8 @@ namespace DataReporting.Services
                             Role     = e.Role,
                             Company  = e.Company,
                             Date     = e.Date,
-                            IsSigned = e.IsSigned
+                            IsSigned = e.IsSigned,
+                            SignatureNote = e.SignatureNote
                         });
                 return copy;
             }

@@ -1054,7 +1054,8 @@ namespace DataReporting.ViewModels
                 {
                     Id = Guid.NewGuid().ToString(),
                     Order = cl.Order,
-                    Title = cl.Title
+                    Title = cl.Title,
+                    Description = cl.Description
                 };
                 if (cl.Items != null)
                 {
@@ -1089,7 +1090,8 @@ namespace DataReporting.ViewModels
                             Role = e.Role,
                             Company = e.Company,
                             Date = e.Date,
-                            IsSigned = e.IsSigned
+                            IsSigned = e.IsSigned,
+                            SignatureNote = e.SignatureNote
                         });
                     }
                 }

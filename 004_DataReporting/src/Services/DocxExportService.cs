@@ -46,8 +46,7 @@ namespace DataReporting.Services
             if (document == null) return;
 
             var settings = _settingsService?.Load() ?? new DataReportingSettings();
-            var project = _projectStorage == null || string.IsNullOrEmpty(document.ProjectId)
-                ? null : _projectStorage.GetAll().Find(p => p.Id == document.ProjectId);
+            var project = ReportPrintService.ResolveProject(_projectStorage, document);
 
             string name = string.Join("_", (document.Title ?? "").Split(Path.GetInvalidFileNameChars())).Trim();
             var dialog = new Microsoft.Win32.SaveFileDialog

@@ -45,7 +45,7 @@ namespace DataReporting.Services
             var settings = _settingsService?.Load() ?? new DataReportingSettings();
             // The project is looked up before the dialog opens. It stays null when there is no
             // storage service, no ProjectId, or no match.
-            var project = ResolveProject(document);
+            var project = ResolveProject(_projectStorage, document);
 
             // Show system print dialog
             var printDlg = new System.Windows.Controls.PrintDialog();
@@ -65,11 +65,11 @@ namespace DataReporting.Services
         }
         
         // Looks up the project referenced by the document from storage
-        private ProjectInfo? ResolveProject(ReportDocument document)
+        internal static ProjectInfo? ResolveProject(IProjectStorageService? projectStorage, ReportDocument document)
         {
-            if (_projectStorage == null || string.IsNullOrEmpty(document?.ProjectId)) return null;
+            if (projectStorage == null || string.IsNullOrEmpty(document?.ProjectId)) return null;
             // Find returns the first project whose Id matches, or null if none does.
-            return _projectStorage.GetAll().Find(p => p.Id == document.ProjectId);
+            return projectStorage.GetAll().Find(p => p.Id == document.ProjectId);
         }
 
         // ── Build FlowDocument (pure WPF, no Window required) ──────────────

@@ -174,17 +174,23 @@ namespace DataReporting.ViewModels
         }
 
         /// <summary>
-        /// Replaces the blocks in Blocks and Document.Blocks and renumbers Order to the list index;
-        /// a selected block that is no longer shown is deselected.
+        /// Brings Blocks and Document.Blocks to the given order and renumbers Order to the list index;
+        /// Blocks is changed in place, so the views of blocks that stay are kept. A selected block that
+        /// is no longer shown is deselected.
         /// </summary>
         private void SetBlocks(List<BlockViewModel> blocks)
         {
-            Blocks.Clear();
-            foreach (var block in blocks)
+            for (int i = 0; i < blocks.Count; i++)
             {
-                block.Model.Order = Blocks.Count;
-                Blocks.Add(block);
+                blocks[i].Model.Order = i;
+                int at = Blocks.IndexOf(blocks[i]);
+                if (at < 0)
+                    Blocks.Insert(i, blocks[i]);
+                else if (at != i)
+                    Blocks.Move(at, i);
             }
+            while (Blocks.Count > blocks.Count)
+                Blocks.RemoveAt(Blocks.Count - 1);
             Document.Blocks = blocks.Select(b => b.Model).ToList();
             if (SelectedBlock != null && !blocks.Contains(SelectedBlock)) SelectedBlock = null;
             OnPropertyChanged(nameof(CanUndo));

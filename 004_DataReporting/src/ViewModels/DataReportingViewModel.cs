@@ -81,7 +81,8 @@ namespace DataReporting.ViewModels
             {
                 if (node?.Document != null)
                 {
-                    OpenDocument(node.Document);
+                    // The tree's copy may be older than the stored report, so the stored one is opened.
+                    OpenDocument(_storageService.Load(node.Document.Id) ?? node.Document);
                 }
             });
             SaveCommand = new RelayCommand(ExecuteSave, CanSave);

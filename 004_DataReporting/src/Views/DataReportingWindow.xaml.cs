@@ -92,6 +92,7 @@ namespace DataReporting.Views
                         ClientName  = dlg.ClientName   ?? string.Empty,
                         Engineer    = dlg.EngineerName ?? string.Empty,
                         CompanyName = dlg.CompanyName  ?? string.Empty,
+                        ProjectName = dlg.SelectedProjectName,
                     }
                 };
             };

@@ -78,6 +78,8 @@ namespace DataAnalysis.Infrastructure
             licenseService?.CheckInWithServerInBackground();
 
             var window = new DataAnalysisWindow(viewModel, licenseSettingsViewModel);
+            // Set again whenever the window is activated, so licence actions act for this module.
+            window.Activated += (s, e) => LicenseService.CurrentProductId = "DataAnalysis";
 
             // Shown non-modally, so the method returns while the window stays open.
             window.Show();

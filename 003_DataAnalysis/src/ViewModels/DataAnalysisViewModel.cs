@@ -85,6 +85,7 @@ namespace DataAnalysis.ViewModels
 
             DataAnalysisSettings settings = new DataAnalysisSettingsService().Load();
             ApplySettings(settings.DefaultPlaybackSpeed, settings.AutoPlayOnOpen, settings.DefaultTdmsFolder);
+            DataAcquisition.Services.Localization.LocalizationService.Instance.SetLanguage(settings.Language ?? "en-US");
         }
 
         // ── Children ──────────────────────────────────────────────────────────

@@ -74,6 +74,8 @@ namespace DataReporting.Infrastructure
             // Proactive server check when opening the app
             licenseSvc?.CheckInWithServerInBackground();
             var win = new DataReportingWindow(vm, null, licenseSvc);
+            // Set again whenever the window is activated, so licence actions act for this module.
+            win.Activated += (s, e) => DataAcquisition.Services.Licensing.LicenseService.CurrentProductId = "DataReporting";
             win.Show();
             return win;
         }

@@ -44,6 +44,53 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void Save_RecordsRevisionsStoredWithReport_AndRestoringTheFirstBringsItsBlocksBack()
+        {
+            var text = new TextBlock { PlainText = "first" };
+            var section = new SectionHeaderBlock { Title = "s1", Level = 1 };
+            var doc = new ReportDocument { Title = "Revision test", Author = "tester" };
+            doc.Blocks.Add(text);
+            var editor = new ReportEditorViewModel(doc, new ReportStorageService());
+
+            editor.AddExternalBlock(section);
+            editor.SaveCommand.Execute(null);
+            text.PlainText = "second";
+            editor.RemoveBlockCommand.Execute(editor.Blocks[1]);
+            editor.SaveCommand.Execute(null);
+
+            var loaded = new ReportStorageService().Load(doc.Id);
+            Assert.Equal(new[] { 1, 2 }, loaded.Revisions.Select(r => r.RevisionNumber));
+            Assert.Equal("tester", loaded.Revisions[0].Author);
+            Assert.Single(loaded.Revisions[1].Blocks);
+
+            var reopened = new ReportEditorViewModel(loaded, new ReportStorageService());
+            reopened.RestoreRevisionCommand.Execute(reopened.Revisions[0]);
+            Assert.Equal(new[] { text.Id, section.Id }, loaded.Blocks.Select(b => b.Id));
+            Assert.Equal("first", ((TextBlock)loaded.Blocks[0]).PlainText);
+        }
+
+        [Fact]
+        public void Search_HighlightsMatchingBlocks_AndScrollsToTheFirst()
+        {
+            var doc = new ReportDocument();
+            doc.Blocks.AddRange(new ReportBlock[]
+            {
+                new SectionHeaderBlock { Title = "Intro" },
+                new SectionHeaderBlock { Title = "Vibration results" },
+                new SectionHeaderBlock { Title = "More RESULTS" }
+            });
+            var editor = new ReportEditorViewModel(doc, new ReportStorageService());
+            var scrolledTo = new System.Collections.Generic.List<string>();
+            editor.ScrollToBlockDelegate = b => scrolledTo.Add(b.DisplayTitle);
+
+            editor.SearchText = "results";
+            Assert.Equal(new[] { false, true, true }, editor.Blocks.Select(b => b.IsHighlighted));
+            editor.SearchText = "";
+            Assert.DoesNotContain(editor.Blocks, b => b.IsHighlighted);
+            Assert.Equal(new[] { "Vibration results" }, scrolledTo);
+        }
+
+        [Fact]
         public void AddExternalBlockAfterSection_UnknownSection_Appends()
         {
             var s1 = new SectionHeaderBlock { Title = "s1", Level = 1 };

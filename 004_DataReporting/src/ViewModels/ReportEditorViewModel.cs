@@ -31,7 +31,7 @@ namespace DataReporting.ViewModels
             Blocks = new ObservableCollection<BlockViewModel>(document.Blocks.Select(CreateBlockViewModel));
             Revisions = new ObservableCollection<ReportRevision>(document.Revisions);
 
-            SaveCommand = new RelayCommand(() => _storageService.Save(Document));
+            SaveCommand = new RelayCommand(Save);
             RemoveBlockCommand = new RelayCommand<BlockViewModel>(DeleteBlock);
             UndoCommand = new RelayCommand(() => Restore(_undo, _redo), () => CanUndo);
             RedoCommand = new RelayCommand(() => Restore(_redo, _undo), () => CanRedo);
@@ -66,8 +66,8 @@ namespace DataReporting.ViewModels
         }
 
         /// <summary>
-        /// Blocks whose card title contains the text (ignoring case) are highlighted; empty text
-        /// clears every highlight.
+        /// Blocks whose card title contains the text (ignoring case) are highlighted, and the panel
+        /// scrolls to the first of them; empty text clears every highlight.
         /// </summary>
         public string? SearchText
         {
@@ -78,6 +78,8 @@ namespace DataReporting.ViewModels
                 foreach (var block in Blocks)
                     block.IsHighlighted = !string.IsNullOrEmpty(value) &&
                         (block.DisplayTitle ?? string.Empty).IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0;
+                var first = Blocks.FirstOrDefault(b => b.IsHighlighted);
+                if (first != null) ScrollToBlockDelegate?.Invoke(first);
             }
         }
 
@@ -133,6 +135,25 @@ namespace DataReporting.ViewModels
             list.Remove(block);
             list.Insert(newIndex, block);
             Change(list);
+        }
+
+        /// <summary>
+        /// Records a revision of what is saved in the document and in Revisions, then saves.
+        /// </summary>
+        private void Save()
+        {
+            var revision = new ReportRevision
+            {
+                Version = Document.CurrentRevision,
+                RevisionNumber = Document.Revisions.Count + 1,
+                Date = DateTime.Now,
+                Author = Document.Author,
+                Status = Document.Status,
+                Blocks = CopyBlocks(Document.Blocks)
+            };
+            Document.Revisions.Add(revision);
+            Revisions.Add(revision);
+            _storageService.Save(Document);
         }
 
         private void DeleteBlock(BlockViewModel block)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using DataAcquisition.Constants;
 using DataAcquisition.Helpers;
 using DataAcquisition.Services.Database;
 using DataAcquisition.Services.Licensing;
@@ -43,6 +44,13 @@ namespace Enterprise.Tests
             string text = File.ReadAllText(file);
             Assert.Contains("disk full on channel 3", text);
             Assert.Contains("[UnitTestCategory]", text);
+        }
+
+        [Fact]
+        public void FunctionTypes_GetKey_FindsKnownName_AndNullForUnknown()
+        {
+            Assert.Equal(4, ApplicationConstants.FunctionTypes.GetKey(ApplicationConstants.FunctionTypes.RMS));
+            Assert.Null(ApplicationConstants.FunctionTypes.GetKey("Median"));
         }
 
         private static LicenseInfo Licence(LicenseStatus status, int featureCount, string name = "")

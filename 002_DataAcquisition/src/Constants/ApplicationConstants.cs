@@ -50,7 +50,7 @@ namespace DataAcquisition.Constants
                 _types.TryGetValue(key, out var value) ? value : NONE;
 
             public static int? GetKey(string value) =>
-                _types.FirstOrDefault(kvp => kvp.Value == value).Key;
+                _types.Where(kvp => kvp.Value == value).Select(kvp => (int?)kvp.Key).FirstOrDefault();
 
             public static IReadOnlyList<string> AllTypes => _types.Values.ToList().AsReadOnly();
         }
@@ -90,7 +90,7 @@ namespace DataAcquisition.Constants
                 _types.TryGetValue(key, out var value) ? value : MEAN;
 
             public static int? GetKey(string value) =>
-                _types.FirstOrDefault(kvp => kvp.Value == value).Key;
+                _types.Where(kvp => kvp.Value == value).Select(kvp => (int?)kvp.Key).FirstOrDefault();
 
             // ✅ Méthode pour vérifier si c'est une fonction harmonique
             public static bool IsHarmonicType(string functionType)

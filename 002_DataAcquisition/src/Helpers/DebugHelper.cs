@@ -37,7 +37,7 @@ namespace DataAcquisition.Helpers
         /// to be filtered. Disabling a category does not stop its file-level messages from being
         /// written.
         /// </summary>
-        private static readonly HashSet<string> _disabledCategories = new HashSet<string>(StringComparer.Ordinal)
+        private static HashSet<string> _disabledCategories = new HashSet<string>(StringComparer.Ordinal)
         {
             "App",
             "AppSelectionVM", 
@@ -303,16 +303,22 @@ namespace DataAcquisition.Helpers
         #region ⚙️ CONFIGURATION RUNTIME
 
         /// <summary>
-        /// Changes the disabled-category set without taking _fileLock, unlike the level setters.
+        /// Replaces the disabled-category set with a changed copy under _fileLock, so that Log and
+        /// IsEnabled, which read it without the lock, never see a set being changed.
         /// </summary>
         public static void SetCategoryEnabled(string category, bool enabled)
         {
             // Removing a name that is not in the set, or adding one twice, is a no-op for the set.
             // The Info message is still logged either way.
-            if (enabled)
-                _disabledCategories.Remove(category);
-            else
-                _disabledCategories.Add(category);
+            lock (_fileLock)
+            {
+                var categories = new HashSet<string>(_disabledCategories, StringComparer.Ordinal);
+                if (enabled)
+                    categories.Remove(category);
+                else
+                    categories.Add(category);
+                _disabledCategories = categories;
+            }
 
             Log(DebugLevel.Info, "DebugHelper",
                 $"Catégorie '{category}' {(enabled ? "activée" : "désactivée")}");

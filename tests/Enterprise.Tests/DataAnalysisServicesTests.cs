@@ -125,12 +125,17 @@ namespace Enterprise.Tests
         [Fact]
         public void Envelope_AmModulatedCarrier_DemodulatesToModulationFrequency()
         {
-            var channel = Channel("A", 2048, 2048, t => (1 + 0.5 * Math.Cos(2 * Math.PI * 10 * t)) * Sin(200, t));
+            Func<double, double> am = t => (1 + 0.5 * Math.Cos(2 * Math.PI * 10 * t)) * Sin(200, t);
+            var channel = Channel("A", 2048, 2048, am);
             var service = new EnvelopeService();
             var result = service.Compute(channel, 200, 100);
             int peak = ArgMax(k => result.DemodFreqAxis[k] > 0 ? result.DemodSpectrum[k] : 0, result.DemodSpectrum.Length);
             Assert.Equal(10, result.DemodFreqAxis[peak], 0.01);
             Assert.Equal(0.5, result.DemodSpectrum[peak], 3);
+
+            // 2049 samples are padded to 4096; the amplitude still scales by the real count.
+            var padded = service.Compute(Channel("B", 2048, 2049, am), 200, 100);
+            Assert.Equal(0.5, padded.DemodSpectrum[Array.IndexOf(padded.DemodFreqAxis, 10.0)], 0.02);
 
             Assert.Throws<ArgumentOutOfRangeException>(() => service.Compute(channel, 200, 0));
         }

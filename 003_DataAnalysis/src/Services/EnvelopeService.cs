@@ -159,10 +159,11 @@ namespace DataAnalysis.Services
                 // because the envelope uses the same padded length.
                 demodFreqAxis[k] = k * freqRes;
                 double mag = Math.Sqrt(envRe[k] * envRe[k] + envIm[k] * envIm[k]);
-                // Amplitude scaling: DC and Nyquist are 1/N; all others are 2/N
+                // Amplitude scaling over the real sample count N, not the padded length: DC and
+                // Nyquist are 1/N; all others are 2/N
                 demodSpectrum[k] = (k == 0 || k == halfSize)
-                    ? mag / fftSize
-                    : 2.0 * mag / fftSize;
+                    ? mag / originalCount
+                    : 2.0 * mag / originalCount;
             }
 
             // ---- Step 7: Build time axis and downsample for chart display ----

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using DataAnalysis.Services;
@@ -92,9 +93,13 @@ namespace Enterprise.Tests
             Assert.Equal(TimeSpan.FromSeconds(1), range.Duration);
 
             string path = Path.Combine(TestEnvironment.NewFolder("stats"), "stats.csv");
-            service.ExportToCsv(new[] { all, range }, path);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+            try { service.ExportToCsv(new[] { all, range }, path); }
+            finally { CultureInfo.CurrentCulture = culture; }
             string[] lines = File.ReadAllLines(path);
             Assert.Equal(3, lines.Length);
+            Assert.All(lines, line => Assert.Equal(13, line.Split(',').Length));
             Assert.Equal("Channel,Group,Unit,Samples,Min,Max,Mean,RMS,Peak-to-Peak,StdDev,RangeStart,RangeEnd,Duration", lines[0]);
             Assert.StartsWith("A,G,g,4,", lines[1]);
             Assert.StartsWith("A,G,g,2,", lines[2]);

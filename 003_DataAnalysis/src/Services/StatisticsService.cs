@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using DataAcquisition.Helpers;
@@ -315,9 +316,9 @@ namespace DataAnalysis.Services
 
         private static string FormatCsvDouble(double v)
         {
-            // G6 keeps six significant digits, for example 0.123456789 becomes 0.123457, and its
-            // output depends on the current culture.
-            return double.IsNaN(v) ? "" : v.ToString("G6");
+            // G6 keeps six significant digits, for example 0.123456789 becomes 0.123457. The
+            // invariant culture keeps the decimal point, so no culture's comma splits a field.
+            return double.IsNaN(v) ? "" : v.ToString("G6", CultureInfo.InvariantCulture);
         }
 
         private static string FormatDuration(TimeSpan ts)

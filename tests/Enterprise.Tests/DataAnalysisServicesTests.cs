@@ -70,6 +70,14 @@ namespace Enterprise.Tests
 
             var range = loader.LoadChannelDataRange(a, T0.AddSeconds(0.2), T0.AddSeconds(0.3));
             Assert.Equal(Enumerable.Range(200, 101).Select(i => (double)i), range.Values);
+
+            // A range past the first 500 000 samples of a longer channel.
+            string path = Path.Combine(TestEnvironment.NewFolder("tdms-long"), "long.tdms");
+            new TdmsTestFile().Group("L").Channel("L", "B", Enumerable.Range(0, 600000).Select(i => (double)i).ToArray(),
+                ("wf_increment", 0.001), ("wf_start_time", T0)).Save(path);
+            var b = loader.LoadFile(path).Channels.Single();
+            Assert.Equal(Enumerable.Range(550000, 11).Select(i => (double)i),
+                loader.LoadChannelDataRange(b, T0.AddSeconds(550), T0.AddSeconds(550.0105)).Values);
         }
 
         [Fact]

@@ -425,7 +425,7 @@ namespace DataAnalysis.Services
                                                      DateTime endTime)
         {
             // Load full channel first, then filter by timestamp range.
-            var fullData = LoadChannelData(channel, maxSamples: 500000);
+            var fullData = LoadChannelData(channel, maxSamples: int.MaxValue);
             if (fullData == null || fullData.Values == null || fullData.Values.Length == 0)
                 return fullData;
 

@@ -143,9 +143,12 @@ namespace DataAnalysis.Services
             _isRunning = false;
             _fileInfo = fileInfo;
             _loaderService = loaderService;
-            // Cached data from the previous file is dropped. Clear happens outside the lock, so a
-            // lazy load still running from before can put an old channel back afterwards.
-            _channelData.Clear();
+            // Cached data from the previous file is dropped under the lock; a load still running
+            // from before sees that _fileInfo has changed and stores nothing.
+            lock (_channelData)
+            {
+                _channelData.Clear();
+            }
             _currentPositionSeconds = 0;
             _totalDurationSeconds = 0;
 
@@ -213,8 +216,9 @@ namespace DataAnalysis.Services
                     TdmsChannelInfo chInfo = FindChannelInfo(config.ChannelName);
                     if (chInfo != null)
                     {
-                        // The loader, key, name and callback are captured in locals so the
+                        // The file, loader, key, name and callback are captured in locals so the
                         // background task does not read fields that a later LoadFile may replace.
+                        TdmsFileInfo file = _fileInfo;
                         ITdmsLoaderService loader = _loaderService;
                         string cacheKey = BuildChannelKey(chInfo);
                         string chName = config.ChannelName;
@@ -232,6 +236,8 @@ namespace DataAnalysis.Services
                                 {
                                     lock (_channelData)
                                     {
+                                        // A file loaded meanwhile gets neither this data nor a slice of it.
+                                        if (_fileInfo != file) return;
                                         _channelData[cacheKey] = loaded;
                                         // The measured duration can only grow
                                         // _totalDurationSeconds, never shrink it. It uses
@@ -319,7 +325,8 @@ namespace DataAnalysis.Services
                 if (TryFindChannelData(channelName, out TdmsChannelData cached))
                     return cached;
 
-                if (_loaderService == null || _fileInfo == null)
+                TdmsFileInfo file = _fileInfo;
+                if (_loaderService == null || file == null)
                     return null;
 
                 TdmsChannelInfo chInfo = FindChannelInfo(channelName);
@@ -338,7 +345,9 @@ namespace DataAnalysis.Services
                         string cacheKey = BuildChannelKey(chInfo);
                         lock (_channelData)
                         {
-                            _channelData[cacheKey] = loaded;
+                            // Not cached when another file was loaded meanwhile.
+                            if (_fileInfo == file)
+                                _channelData[cacheKey] = loaded;
                         }
                     }
                     return loaded;

@@ -420,6 +420,11 @@ namespace DataAnalysis.ViewModels
                     }
                 }
 
+                // A column left shorter than the time axis by the first load is padded up to it
+                // first, so the chunk's values land at their timestamps' rows.
+                while (_channelValues[c].Count < _timestamps.Count - appendRows)
+                    _channelValues[c].Add(0.0);
+
                 for (int i = 0; i < appendRows; i++)
                 {
                     // Missing channels or short chunks are padded with 0.0 so every column keeps

@@ -128,6 +128,14 @@ namespace DataAnalysis.ViewModels
                 SelectedChannelX = AvailableChannels.FirstOrDefault(c => c.ChannelName == prevXName);
             if (prevYName != null)
                 SelectedChannelY = AvailableChannels.FirstOrDefault(c => c.ChannelName == prevYName);
+
+            // An orbit of channels that are no longer both selected is not left on screen.
+            if (_selectedChannelX == null || _selectedChannelY == null)
+            {
+                HasData = false;
+                OrbitSeries.Clear();
+                StatusText = "Select X and Y channels, then click Compute.";
+            }
         }
 
         private bool CanCompute()
@@ -139,7 +147,7 @@ namespace DataAnalysis.ViewModels
         {
             // Runs a compute as soon as both channels are set; changing one while a compute runs
             // is skipped here because CanCompute is false, and the running compute then discards
-            // its result.
+            // its result and starts one for the new selection when it ends.
             if (CanCompute())
                 ExecuteComputeAsync();
         }
@@ -326,6 +334,9 @@ namespace DataAnalysis.ViewModels
             finally
             {
                 IsComputing = false;
+                // A selection made while this compute ran was skipped as busy; compute it now.
+                if (_selectedChannelX != chX || _selectedChannelY != chY)
+                    TryAutoCompute();
             }
         }
 

@@ -184,6 +184,11 @@ namespace Enterprise.Tests
             var result = service.Compute(vibration, rpm, 8);
             Assert.Equal(2.0, result.Orders[ArgMax(k => result.Amplitudes[k], result.Orders.Length)], 6);
 
+            // An RPM record that starts a second earlier adds nothing outside the overlap.
+            var earlyRpm = Channel("RPM", 2048, 2622 + 2048, t => 3000);
+            earlyRpm.Timestamps = earlyRpm.Timestamps.Select(t => t.AddSeconds(-1)).ToArray();
+            Assert.Equal(result.Amplitudes, service.Compute(vibration, earlyRpm, 8).Amplitudes, (a, b) => Math.Abs(a - b) < 1e-3);
+
             Assert.Throws<ArgumentOutOfRangeException>(() => service.Compute(vibration, rpm, 4));
         }
 

@@ -73,7 +73,10 @@ namespace DataAnalysis.Services
                 rpmSum += r1;
             }
 
-            double totalRev = cumAngle[rpmN - 1];
+            // The grid spans only the overlap: from the angle reached at commonStart (time 0) to the
+            // one reached at commonEnd.
+            double startRev = AngleAt(rT, cumAngle, 0);
+            double totalRev = AngleAt(rT, cumAngle, segmentDurationSec) - startRev;
             double meanRpm = rpmSum / rpmN;
 
             if (totalRev <= 0)
@@ -90,7 +93,7 @@ namespace DataAnalysis.Services
             int ri = 0, vi = 0;
             for (int k = 0; k < numSamples; k++)
             {
-                double ang = k * dAngle;
+                double ang = startRev + k * dAngle;
 
                 // advance RPM pointer
                 while (ri < rpmN - 2 && cumAngle[ri + 1] < ang) ri++;
@@ -172,6 +175,20 @@ namespace DataAnalysis.Services
                 VibrationChannel = vibration.ChannelInfo != null ? vibration.ChannelInfo.DisplayName : string.Empty,
                 RpmChannel = rpm.ChannelInfo != null ? rpm.ChannelInfo.DisplayName : string.Empty
             };
+        }
+
+        /// <summary>
+        /// Cumulative angle (revolutions) at time t, interpolated linearly between the RPM samples
+        /// around it.
+        /// </summary>
+        private static double AngleAt(double[] rT, double[] cumAngle, double t)
+        {
+            int i = 0;
+            while (i < rT.Length - 2 && rT[i + 1] < t) i++;
+            double span = rT[i + 1] - rT[i];
+            if (span <= 0) return cumAngle[i];
+            double frac = Math.Max(0, Math.Min(1, (t - rT[i]) / span));
+            return cumAngle[i] + frac * (cumAngle[i + 1] - cumAngle[i]);
         }
 
         private static void ApplyHannWindow(double[] samples)

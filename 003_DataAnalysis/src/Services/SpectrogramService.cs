@@ -124,7 +124,7 @@ namespace DataAnalysis.Services
                     double magnitude = Math.Sqrt(re * re + im * im);
 
                     // Convert to single-sided amplitude (double for non-DC/non-Nyquist)
-                    double ampLinear = 2.0 * magnitude / fftSize;
+                    double ampLinear = (k == fftSize / 2 ? 1.0 : 2.0) * magnitude / fftSize;
 
                     // Convert to dB
                     aAmplitudes[stepIdx, fi] = 20.0 * Math.Log10(ampLinear + 1e-10);

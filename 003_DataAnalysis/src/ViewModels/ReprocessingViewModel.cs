@@ -196,16 +196,16 @@ namespace DataAnalysis.ViewModels
             AvailableChannels = names;
 
             // A previous selection is kept when the new file still has a channel with that name;
-            // only missing or empty selections are replaced by auto-detection.
-            if (string.IsNullOrEmpty(SelectedTachoChannel)
+            // missing, empty or "(None)" selections are replaced by auto-detection.
+            if (string.IsNullOrEmpty(SelectedTachoChannel) || SelectedTachoChannel == "(None)"
                 || !names.Contains(SelectedTachoChannel))
                 SelectedTachoChannel = autoTacho ?? "(None)";
 
-            if (string.IsNullOrEmpty(SelectedVibrationXChannel)
+            if (string.IsNullOrEmpty(SelectedVibrationXChannel) || SelectedVibrationXChannel == "(None)"
                 || !names.Contains(SelectedVibrationXChannel))
                 SelectedVibrationXChannel = autoVibX ?? "(None)";
 
-            if (string.IsNullOrEmpty(SelectedVibrationYChannel)
+            if (string.IsNullOrEmpty(SelectedVibrationYChannel) || SelectedVibrationYChannel == "(None)"
                 || !names.Contains(SelectedVibrationYChannel))
                 SelectedVibrationYChannel = autoVibY ?? "(None)";
         }
@@ -292,10 +292,11 @@ namespace DataAnalysis.ViewModels
         private void OnProgress(double value)
         {
             // BeginInvoke with Background priority keeps the worker thread from blocking on each
-            // progress report. A late update can land after Progress has been set to 1.0.
+            // progress report. An update that lands after the run has ended is dropped, so it
+            // cannot overwrite the final 1.0.
             Application.Current?.Dispatcher?.BeginInvoke(
                 System.Windows.Threading.DispatcherPriority.Background,
-                new Action(() => Progress = value));
+                new Action(() => { if (_isComputing) Progress = value; }));
         }
 
         private ReprocessingConfig BuildConfig()
@@ -337,13 +338,13 @@ namespace DataAnalysis.ViewModels
 
                 foreach (var r in Results)
                 {
-                    // Fields are not quoted. A channel name containing a comma shifts the columns,
-                    // and the Value column holds the min–max range text, not a number.
-                    sb.AppendFormat("{0},{1},{2},{3}",
+                    // Text fields are quoted, so a comma in a name or unit keeps the columns in
+                    // place. The Value column holds the min–max range text, not a number.
+                    sb.AppendFormat("{0},\"{1}\",\"{2}\",\"{3}\"",
                         DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
-                        r.ChannelName,
-                        r.Range,
-                        r.Unit);
+                        r.ChannelName?.Replace("\"", "\"\""),
+                        r.Range?.Replace("\"", "\"\""),
+                        r.Unit?.Replace("\"", "\"\""));
                     sb.AppendLine();
                 }
 

@@ -459,9 +459,9 @@ namespace DataAnalysis.ViewModels
                         FitY();
                     }
                 }
-                catch (ArgumentOutOfRangeException)
+                catch (ArgumentOutOfRangeException ex)
                 {
-
+                    DebugHelper.LogException("AnalysisChartViewModel", ex, "OnSignalReceived");
                 }
             }), System.Windows.Threading.DispatcherPriority.Background);
         }

@@ -488,8 +488,8 @@ namespace DataAnalysis.ViewModels
         ///
         /// This is also the prefetch trigger. When the requested row is within
         /// PrefetchThreshold rows of the currently-loaded end, and the file has
-        /// more samples waiting, IsLoadingMore is set and RequestMoreRows is invoked
-        /// (if wired).
+        /// more samples waiting, and RequestMoreRows is wired, IsLoadingMore is set and
+        /// RequestMoreRows is invoked.
         /// </summary>
         public string[] GetRowData(int rowIndex)
         {
@@ -504,6 +504,7 @@ namespace DataAnalysis.ViewModels
             // end of the currently-loaded rows, request the next chunk now so the
             // append can land before they reach the wall.
             if (!_isLoadingMore &&
+                RequestMoreRows != null &&
                 _loadedSamples < _totalSamplesInFile &&
                 _loadedSamples < MaxTableRows &&
                 rowIndex >= _timestamps.Count - PrefetchThreshold)

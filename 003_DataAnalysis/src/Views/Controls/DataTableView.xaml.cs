@@ -461,9 +461,9 @@ namespace DataAnalysis.Views.Controls
                 // Absolute difference, so the reading does not depend on which cursor is on the
                 // left.
                 var delta = tB > tA ? tB - tA : tA - tB;
-                // The hh format wraps at 24 hours and leaves days out, unlike FormatTimeSpan; e.g.
-                // 25 h 0 min 1.25 s shows "01:00:01.250".
-                CursorDeltaBlock.Text = $"ΔT = {delta:hh\\:mm\\:ss\\.fff}";
+                // Hours are counted in full, so days are kept; e.g. 25 h 0 min 1.25 s shows
+                // "25:00:01.250".
+                CursorDeltaBlock.Text = $"ΔT = {(int)delta.TotalHours:D2}:{delta:mm\\:ss\\.fff}";
             }
             catch { }
         }

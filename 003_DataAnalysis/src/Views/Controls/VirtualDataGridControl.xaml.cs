@@ -111,6 +111,12 @@ namespace DataAnalysis.Views.Controls
             HeaderCanvas.Children.Clear();
             _headerCells.Clear();
 
+            // Pooled rows keep the column widths they were created with, so they must be dropped
+            // whenever the columns change, also to none.
+            foreach (var row in _pool)
+                DataCanvas.Children.Remove(row);
+            _pool.Clear();
+
             var headers = ColumnHeaders;
             if (headers == null || headers.Length == 0)
             {
@@ -153,12 +159,6 @@ namespace DataAnalysis.Views.Controls
 
                 x += colWidths[c];
             }
-
-            // Pooled rows keep the column widths they were created with, so they must be dropped
-            // when the columns change.
-            foreach (var row in _pool)
-                DataCanvas.Children.Remove(row);
-            _pool.Clear();
 
             Refresh();
 

@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
 using DataReporting.Models;
 using DataReporting.Services;
 using DataReporting.ViewModels;
+using DataReporting.ViewModels.Blocks;
 using Xunit;
 
 namespace Enterprise.Tests
@@ -88,6 +90,22 @@ namespace Enterprise.Tests
             editor.SearchText = "";
             Assert.DoesNotContain(editor.Blocks, b => b.IsHighlighted);
             Assert.Equal(new[] { "Vibration results" }, scrolledTo);
+        }
+
+        [Fact]
+        public void BlockViewModels_TextEditFlagsModified_StatisticsTableTakesEqualHeaders()
+        {
+            var text = new TextBlockViewModel(new TextBlock());
+            int modified = 0;
+            text.ContentModified += (s, e) => modified++;
+            text.RtfContent = @"{\rtf1 edited}";
+            Assert.Equal(1, modified);
+
+            var table = new StatisticsTableBlockViewModel(new StatisticsTableBlock
+            {
+                Headers = { "Value", "value", "Value" }, Rows = { new List<string> { "1", "2", "3" } }
+            });
+            Assert.Equal(new object[] { "1", "2", "3" }, table.TableData.Rows[0].ItemArray);
         }
 
         [Fact]

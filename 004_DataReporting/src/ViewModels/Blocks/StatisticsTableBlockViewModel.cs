@@ -85,7 +85,14 @@ namespace DataReporting.ViewModels.Blocks
                 }
 
                 foreach (var header in headers)
-                    dt.Columns.Add(new DataColumn(header ?? string.Empty, typeof(string)));
+                {
+                    // Column names must differ, also in more than letter case, so a repeated
+                    // header gets a number in the table; the model's headers keep their text.
+                    var name = header ?? string.Empty;
+                    for (int n = 2; dt.Columns.Contains(name); n++)
+                        name = $"{header} ({n})";
+                    dt.Columns.Add(new DataColumn(name, typeof(string)));
+                }
 
                 if (TableModel.Rows != null)
                 {

@@ -33,6 +33,7 @@ namespace DataReporting.ViewModels.Blocks
                 if (TextModel.RtfContent == value) return;
                 TextModel.RtfContent = value;
                 OnPropertyChanged(nameof(RtfContent));
+                RaiseContentModified();
             }
         }
 
@@ -49,6 +50,7 @@ namespace DataReporting.ViewModels.Blocks
                 if (TextModel.PlainText == value) return;
                 TextModel.PlainText = value;
                 OnPropertyChanged(nameof(PlainText));
+                RaiseContentModified();
             }
         }
 

@@ -16,12 +16,13 @@ namespace DataReporting.Views.Blocks
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            // Loaded can run again when the view re-enters the tree, and each run adds another
-            // click handler, so one remove click may then execute the command more than once.
+            // Loaded can run again when the view re-enters the tree, so the click handler is
+            // removed before it is added and is attached only once.
             _viewModel = DataContext as ChecklistBlockViewModel;
             if (_viewModel == null) return;
 
             // Handle remove item via command with parameter
+            RemoveHandler(Button.ClickEvent, new RoutedEventHandler(OnItemButtonClick));
             AddHandler(Button.ClickEvent, new RoutedEventHandler(OnItemButtonClick));
         }
 
@@ -30,9 +31,9 @@ namespace DataReporting.Views.Blocks
             var button = e.OriginalSource as Button;
             if (button == null) return;
 
-            // The remove button also has its own Command binding, so both that binding and this
-            // handler can run for one click.
-            if (button.Name == "BtnRemoveItem")
+            // The remove button runs its own Command binding on click, so this handler executes
+            // the command only for a button without one.
+            if (button.Name == "BtnRemoveItem" && button.Command == null)
             {
                 // Each row's CommandParameter is bound to its own item, so this is the row that
                 // was clicked.

@@ -21,6 +21,9 @@ namespace DataReporting.Views.Blocks
             _viewModel = DataContext as SignatureBlockViewModel;
             if (_viewModel == null) return;
 
+            // Loaded runs again when the view re-enters the tree, so the handler is removed
+            // before it is added and is attached only once.
+            RemoveHandler(Button.ClickEvent, new RoutedEventHandler(OnItemButtonClick));
             AddHandler(Button.ClickEvent, new RoutedEventHandler(OnItemButtonClick));
         }
 
@@ -29,9 +32,9 @@ namespace DataReporting.Views.Blocks
             var button = e.OriginalSource as Button;
             if (button == null) return;
 
-            // The remove button's Command binding also fires on click, so this path and the
-            // binding may both remove the entry.
-            if (button.Name == "BtnRemoveEntry")
+            // The remove button's Command binding also fires on click, so this path removes the
+            // entry only for a button without one.
+            if (button.Name == "BtnRemoveEntry" && button.Command == null)
             {
                 // Each row's CommandParameter is bound to its own entry.
                 var entry = button.CommandParameter as SignatureEntryViewModel;

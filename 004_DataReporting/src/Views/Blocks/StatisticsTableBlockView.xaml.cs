@@ -25,6 +25,9 @@ public partial class StatisticsTableBlockView : System.Windows.Controls.UserCont
         // the view model's table.
         StatsGrid.ItemsSource = _viewModel.TableData.DefaultView;
 
+        // Loaded runs again each time the view re-enters the tree, so the handler is removed
+        // before it is added and one click removes one row.
+        BtnRemoveRow.Click -= OnRemoveRowClick;
         BtnRemoveRow.Click += OnRemoveRowClick;
     }
 

@@ -29,8 +29,9 @@ public partial class TextBlockView : System.Windows.Controls.UserControl
 
         LoadRtfContent();
 
-        // The handler is attached on every Loaded event. A control that is unloaded and reloaded
-        // saves more than once per focus loss.
+        // Loaded runs again when the control is reloaded, so the handler is removed before it is
+        // added and each focus loss saves once.
+        RtbContent.LostFocus -= OnRtbLostFocus;
         RtbContent.LostFocus += OnRtbLostFocus;
     }
 

@@ -83,7 +83,8 @@ namespace DataReporting.Views.Dialogs
         {
             var item = CboProject.SelectedItem as ProjectComboItem;
             SelectedProjectId = item?.Id;
-            SelectedProjectName = item?.Label;
+            // The standalone entry's label is not a project name, so it gives null.
+            SelectedProjectName = item?.Id == null ? null : item.Label;
         }
 
         // ── Title bar ─────────────────────────────────────────────

@@ -142,7 +142,7 @@ namespace DataReporting.ViewModels
                 {
                     ThemeManager.Instance.ApplyTheme(value ?? "Light");
                     var settings = _settingsService?.Load() ?? new DataReportingSettings();
-                    settings.Theme = value ?? "Dark";
+                    settings.Theme = value ?? "Light";
                     settings.Language = _currentLanguage;
                     _settingsService?.Save(settings);
                 }
@@ -664,15 +664,15 @@ namespace DataReporting.ViewModels
             }
 
             // Top-level order follows the source lists: acquisition projects in service order,
-            // then local ones. Each project node is added only while its Id is in projectNodes; an
-            // Id listed twice by the service would be added twice.
+            // then local ones. An acquisition node is taken out of projectNodes as it is added, so
+            // an Id listed twice by the service, or shared with a local project, is added once.
             if (_sendToReportService != null)
             {
                 foreach (var daProj in _sendToReportService.GetProjects())
                 {
-                    if (projectNodes.ContainsKey(daProj.Id))
+                    if (projectNodes.Remove(daProj.Id, out var daNode))
                     {
-                        ReportTree.Add(projectNodes[daProj.Id]);
+                        ReportTree.Add(daNode);
                     }
                 }
             }
@@ -905,7 +905,12 @@ namespace DataReporting.ViewModels
             if (_activeEditor != null && _activeEditor.Document.Id == node.Document.Id)
                 ActiveEditor = null;
 
-            try { _storageService.Delete(node.Document.Id); } catch { }
+            try { _storageService.Delete(node.Document.Id); }
+            catch
+            {
+                StatusMessage = $"Could not delete report \"{node.DisplayName}\".";
+                return;
+            }
             LoadReports();
             StatusMessage = $"Report \"{node.DisplayName}\" deleted.";
         }

@@ -885,9 +885,11 @@ namespace DataReporting.ViewModels
             {
                 if (reportNode.Document != null)
                 {
-                    reportNode.Document.ProjectId = null;
-                    reportNode.Document.ProjectName = null;
-                    try { _storageService.Save(reportNode.Document); } catch { }
+                    // The tree's copy may be older than the stored report, so the stored one is detached.
+                    var doc = _storageService.Load(reportNode.Document.Id) ?? reportNode.Document;
+                    doc.ProjectId = null;
+                    doc.ProjectName = null;
+                    try { _storageService.Save(doc); } catch { }
                 }
             }
 

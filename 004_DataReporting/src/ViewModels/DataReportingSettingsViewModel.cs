@@ -246,8 +246,10 @@ namespace DataReporting.ViewModels
                     bitmap.BeginInit();
                     bitmap.UriSource = new Uri(_companyLogoPath!, UriKind.Absolute);
                     // OnLoad reads the whole image and releases the file, so a later import can
-                    // overwrite the logo copy while it is displayed.
+                    // overwrite the logo copy while it is displayed; the image cache is skipped so
+                    // the overwritten copy is read again.
                     bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                    bitmap.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
                     bitmap.EndInit();
                     return bitmap;
                 }
@@ -293,6 +295,7 @@ namespace DataReporting.ViewModels
                     bitmap.BeginInit();
                     bitmap.UriSource = new Uri(_clientLogoPath!, UriKind.Absolute);
                     bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                    bitmap.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
                     bitmap.EndInit();
                     return bitmap;
                 }
@@ -665,6 +668,9 @@ namespace DataReporting.ViewModels
                     // previous logo stays selected.
                     File.Copy(dialog.FileName, destPath, true);
                     CompanyLogoPath = destPath;
+                    // An overwritten copy keeps its path, which raises no change, so the image is
+                    // announced again.
+                    OnPropertyChanged(nameof(LogoImageSource));
                 }
                 catch { }
             }
@@ -702,6 +708,7 @@ namespace DataReporting.ViewModels
                 {
                     File.Copy(dialog.FileName, destPath, true);
                     ClientLogoPath = destPath;
+                    OnPropertyChanged(nameof(ClientLogoImageSource));
                 }
                 catch { }
             }

@@ -28,24 +28,4 @@ namespace DataReporting.Models
         [DataMember]
         public List<SignatureEntry> Entries { get; set; }
     }
-
-    // ---------------------------------------------------------------
-    // TableOfContentsBlock
-    // ---------------------------------------------------------------
-    [DataContract]
-    public class TableOfContentsBlock : ReportBlock
-    {
-        [DataMember]
-        public string Title { get; set; } = "Table of Contents";
-
-        /// <summary>
-        /// Title defaults through its initializer; the constructor only sets the type tag and a
-        /// fresh Id.
-        /// </summary>
-        public TableOfContentsBlock()
-        {
-            BlockType = ReportBlockType.TableOfContents;
-            Id = Guid.NewGuid().ToString();
-        }
-    }
 }

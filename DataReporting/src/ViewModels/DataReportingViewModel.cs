@@ -178,7 +178,7 @@ namespace DataReporting.ViewModels
                         // report it was created for rather than a later field value.
                         var editor = value;
                         _sendToReportService.GetSectionsCallback = editor != null
-                            ? (Func<System.Collections.Generic.IList<DataAcquisition.Services.ReportSectionInfo>>)(() => editor.GetSectionList())
+                            ? () => editor.GetSectionList()
                             : null;
                     }
                 }

@@ -12,9 +12,8 @@ namespace DataAcquisition.Helpers
     /// <summary>
     /// Système de debug hybride avec Level filtering + Category filtering + File logging + SESSION tracking.
     ///
-    /// 🆕 v4.1 - File logging limité aux niveaux Error ET Critical.
+    /// File logging limité aux niveaux Error ET Critical.
     ///
-    /// CHANGEMENTS v4.1:
     /// - File logging envoie maintenant Error ET Critical dans le fichier log journalier
     /// - Inclut les stack traces pour les exceptions
     ///
@@ -123,7 +122,7 @@ namespace DataAcquisition.Helpers
         private static bool _isInitialized = false;
         private static DateTime _currentLogDate = DateTime.MinValue;
 
-        // 🆕 v3.1: Variables pour le tracking de session
+        // Variables pour le tracking de session
         private static DateTime _sessionStartTime = DateTime.MinValue;
         /// <summary>
         /// Stops a second start marker being written into the same open writer. It is reset
@@ -131,7 +130,7 @@ namespace DataAcquisition.Helpers
         /// </summary>
         private static bool _sessionActive = false;
 
-        // 🆕 Performance: AutoFlush désactivé + flush périodique en background
+        // Performance: AutoFlush désactivé + flush périodique en background
         private const int FLUSH_INTERVAL_MS = 2000;
         /// <summary>
         /// With AutoFlush off, lines stay buffered until this timer fires or a separator flushes
@@ -139,7 +138,7 @@ namespace DataAcquisition.Helpers
         /// </summary>
         private static Timer _flushTimer = null;
 
-        // 🆕 v4.1: Fichier log limité aux niveaux Error ET Critical (par défaut)
+        // Fichier log limité aux niveaux Error ET Critical (par défaut)
         // Vous pouvez ajouter/retirer des niveaux via les méthodes dédiées
         private static readonly HashSet<DebugLevel> _fileLogLevels = new HashSet<DebugLevel>
         {
@@ -147,7 +146,7 @@ namespace DataAcquisition.Helpers
             DebugLevel.Critical     // 🔥 Erreurs critiques
         };
 
-        // 🆕 Niveaux pour le mode "détaillé" (pour référence/restauration)
+        // Niveaux pour le mode "détaillé" (pour référence/restauration)
         private static readonly HashSet<DebugLevel> _detailedLogLevels = new HashSet<DebugLevel>
         {
             DebugLevel.Info,
@@ -191,7 +190,7 @@ namespace DataAcquisition.Helpers
             // Info is one of the file levels.
             if (level < MinLevel) return false;
 
-            // 🆕 v4.1: Vérifie si la catégorie est active OU le niveau présent dans le fichier
+            // Vérifie si la catégorie est active OU le niveau présent dans le fichier
             bool consoleOk = !_disabledCategories.Contains(category);
             // File output ignores the category filter: a disabled category still reaches the file
             // at a file-logged level.
@@ -205,7 +204,7 @@ namespace DataAcquisition.Helpers
         /// <summary>
         /// Méthode Log principale - AVEC filtrage hybride + File logging.
         ///
-        /// 🆕 v4.1: File logging respecte maintenant _fileLogLevels (Error + Critical).
+        /// File logging respecte maintenant _fileLogLevels (Error + Critical).
         /// </summary>
         public static void Log(
             DebugLevel level,
@@ -260,7 +259,7 @@ namespace DataAcquisition.Helpers
         #region 🎭 EXTENSIONS POUR COMPATIBILITÉ
 
         /// <summary>
-        /// 🆕 v4.1: LogException écrit MAINTENANT dans le fichier si Error est enabled.
+        /// LogException écrit MAINTENANT dans le fichier si Error est enabled.
         /// Inclut stack trace complète dans le file log.
         /// </summary>
         public static void LogException(string category, Exception ex, string context = "")
@@ -277,7 +276,7 @@ namespace DataAcquisition.Helpers
             // Log du message principal
             Log(DebugLevel.Error, category, message);
 
-            // 🆕 v4.1: Log vers fichier avec stack trace + inner exception
+            // Log vers fichier avec stack trace + inner exception
             if (_fileLogEnabled && _fileLogLevels.Contains(DebugLevel.Error))
             {
                 // Repeated here because the stack lines go through WriteToFile directly, not
@@ -325,7 +324,7 @@ namespace DataAcquisition.Helpers
         }
 
         /// <summary>
-        /// 🆕 v4.1: Active le logging détaillé (Info, Warning, Error, Critical, Debug) dans le fichier.
+        /// Active le logging détaillé (Info, Warning, Error, Critical, Debug) dans le fichier.
         /// </summary>
         public static void EnableDetailedLogging()
         {
@@ -345,7 +344,7 @@ namespace DataAcquisition.Helpers
         }
 
         /// <summary>
-        /// 🆕 v4.1: Désactive le logging détaillé - fichier envoie maintenant
+        /// Désactive le logging détaillé - fichier envoie maintenant
         /// SEULEMENT Error et Critical (mode production).
         /// </summary>
         public static void DisableDetailedLogging()
@@ -365,7 +364,7 @@ namespace DataAcquisition.Helpers
         }
 
         /// <summary>
-        /// 🆕 v4.1: Ajoute un niveau aux logs fichier.
+        /// Ajoute un niveau aux logs fichier.
         /// </summary>
         public static void AddFileLogLevel(DebugLevel level)
         {
@@ -381,7 +380,7 @@ namespace DataAcquisition.Helpers
         }
 
         /// <summary>
-        /// 🆕 v4.1: Retire un niveau des logs fichier.
+        /// Retire un niveau des logs fichier.
         /// Error et Critical ne peuvent pas être retirés s'il ne reste que deux niveaux.
         /// </summary>
         public static void RemoveFileLogLevel(DebugLevel level)
@@ -411,7 +410,7 @@ namespace DataAcquisition.Helpers
         }
 
         /// <summary>
-        /// 🆕 v4.1: Définit TOUS les niveaux envoyés dans le fichier.
+        /// Définit TOUS les niveaux envoyés dans le fichier.
         /// Error et Critical sont toujours inclus (sécurité).
         /// </summary>
         public static void SetFileLogLevels(params DebugLevel[] levels)
@@ -442,7 +441,7 @@ namespace DataAcquisition.Helpers
         }
 
         /// <summary>
-        /// 🆕 v4.1: Garantir que Error et Critical sont toujours présents.
+        /// Garantir que Error et Critical sont toujours présents.
         /// </summary>
         private static void EnsureMinimumLevels()
         {
@@ -728,7 +727,7 @@ namespace DataAcquisition.Helpers
 
         #endregion
 
-        #region 🆕 SESSION TRACKING
+        #region SESSION TRACKING
 
         private static void WriteSessionStartSeparator()
         {

@@ -5,7 +5,6 @@ namespace DataAcquisition.Constants
 {
     public static class ApplicationConstants
     {
-        // ✅ ENUMS REMPLACÉES PAR DES CONSTANTES
         public const int RPM = 0;
         public const int HZ = 1;
 
@@ -28,7 +27,7 @@ namespace DataAcquisition.Constants
         public const string SMAX_PREFIX = "SMax_";
         public const string POWER_METER_PREFIX = "";
 
-        // ✅ NOUVEAUX TYPES D'INTÉGRATION CENTRALISÉS
+        // TYPES D'INTÉGRATION CENTRALISÉS
         public static class IntegrationTypes
         {
             public const string NONE = "";
@@ -55,7 +54,7 @@ namespace DataAcquisition.Constants
             public static IReadOnlyList<string> AllTypes => _types.Values.ToList().AsReadOnly();
         }
 
-        // ✅ TYPES UNIFIÉS POUR FONCTIONS + HARMONIQUES
+        // TYPES UNIFIÉS POUR FONCTIONS + HARMONIQUES
         public static class FunctionTypes
         {
             // Basic Functions
@@ -92,7 +91,7 @@ namespace DataAcquisition.Constants
             public static int? GetKey(string value) =>
                 _types.Where(kvp => kvp.Value == value).Select(kvp => (int?)kvp.Key).FirstOrDefault();
 
-            // ✅ Méthode pour vérifier si c'est une fonction harmonique
+            // Méthode pour vérifier si c'est une fonction harmonique
             public static bool IsHarmonicType(string functionType)
             {
                 return functionType == AMPLITUDE_1X ||
@@ -101,7 +100,7 @@ namespace DataAcquisition.Constants
                        functionType == PHASE_2X;
             }
 
-            // ✅ Méthode pour vérifier si c'est une phase
+            // Méthode pour vérifier si c'est une phase
             public static bool IsPhaseType(string functionType)
             {
                 return functionType == PHASE_1X || functionType == PHASE_2X;

@@ -168,7 +168,7 @@ namespace DataAnalysis.ViewModels
             // back to "(None)" only.
             _channelData = channels != null
                 ? new List<TdmsChannelData>(channels)
-                : (IList<TdmsChannelData>)new List<TdmsChannelData>();
+                : new List<TdmsChannelData>();
 
             var names = new List<string> { "(None)" };
             string autoTacho = null;

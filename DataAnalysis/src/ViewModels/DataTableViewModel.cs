@@ -119,7 +119,7 @@ namespace DataAnalysis.ViewModels
                     return string.Format("Loading…  ({0:N0} / {1:N0} rows)", _loadedSamples, _totalSamplesInFile);
                 // The cap message takes precedence over "scroll to load more" once 1,000,000 rows
                 // are held and the file has more.
-                if (_loadedSamples >= MaxTableRows && _totalSamplesInFile > (long)MaxTableRows)
+                if (_loadedSamples >= MaxTableRows && _totalSamplesInFile > MaxTableRows)
                     return string.Format("{0:N0} rows loaded (cap — export CSV/Excel for full data)", _loadedSamples);
                 if (_totalSamplesInFile > _loadedSamples)
                     return string.Format("{0:N0} / {1:N0} rows — scroll to load more", _loadedSamples, _totalSamplesInFile);
@@ -397,7 +397,7 @@ namespace DataAnalysis.ViewModels
                 return;
             }
 
-            int appendRows = (int)Math.Min((long)refCount, remainingSpace);
+            int appendRows = (int)Math.Min(refCount, remainingSpace);
 
             // Append timestamps from the reference channel
             for (int i = 0; i < appendRows; i++)

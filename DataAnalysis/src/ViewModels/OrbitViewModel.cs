@@ -255,15 +255,15 @@ namespace DataAnalysis.ViewModels
                     // the result can still exceed the cap.
                     int step = xValues.Length / MaxOrbitPoints;
                     int outCount = xValues.Length / step;
-                    double[] dxx = new double[outCount];
-                    double[] dyy = new double[outCount];
+                    double[] decimatedX = new double[outCount];
+                    double[] decimatedY = new double[outCount];
                     for (int i = 0; i < outCount; i++)
                     {
-                        dxx[i] = xValues[i * step];
-                        dyy[i] = yValues![i * step];
+                        decimatedX[i] = xValues[i * step];
+                        decimatedY[i] = yValues![i * step];
                     }
-                    xValues = dxx;
-                    yValues = dyy;
+                    xValues = decimatedX;
+                    yValues = decimatedY;
                 }
 
                 // Create orbit series (line + start/end markers)

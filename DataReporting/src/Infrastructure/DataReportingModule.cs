@@ -40,7 +40,7 @@ namespace DataReporting.Infrastructure
             // shared singletons.
             services.AddTransient<DataReportingViewModel>(sp =>
             {
-                var vm = new DataReportingViewModel(
+                return new DataReportingViewModel(
                     sp.GetRequiredService<IReportStorageService>(),
                     sp.GetRequiredService<ITemplateService>(),
                     sp.GetService(typeof(DataAcquisition.Services.Licensing.ILicenseService))
@@ -50,7 +50,6 @@ namespace DataReporting.Infrastructure
                     sp.GetService(typeof(IDocxExportService)) as IDocxExportService,
                     sp.GetRequiredService<IDataReportingSettingsService>(),
                     sp.GetRequiredService<IProjectStorageService>());
-                return vm;
             });
 
             DebugHelper.Log(DebugLevel.Debug, nameof(DataReportingModule),

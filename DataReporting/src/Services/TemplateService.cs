@@ -247,7 +247,7 @@ namespace DataReporting.Services
             {
                 // Headers and every row get new lists, so editing a table in a report does not
                 // change the template's table.
-                var copy = new StatisticsTableBlock
+                return new StatisticsTableBlock
                 {
                     Id      = Guid.NewGuid().ToString(),
                     Order   = tbl.Order,
@@ -255,7 +255,6 @@ namespace DataReporting.Services
                     Headers = tbl.Headers != null ? new List<string>(tbl.Headers) : new List<string>(),
                     Rows    = DeepCopyRows(tbl.Rows)
                 };
-                return copy;
             }
 
             if (block is PageBreakBlock)

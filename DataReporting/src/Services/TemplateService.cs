@@ -403,13 +403,13 @@ namespace DataReporting.Services
 
             // The result holds only built-in templates. User-saved templates stay in _custom and
             // are never merged into _builtIn.
-            var custom = new List<ReportTemplate>();
-            custom.AddRange(builtIn);
-            custom.Add(BuildQualificationEN());
-            custom.Add(BuildClientSummaryEN());
-            custom.Add(BuildQualificationFR());
-            custom.Add(BuildClientSummaryFR());
-            return custom;
+            var templates = new List<ReportTemplate>();
+            templates.AddRange(builtIn);
+            templates.Add(BuildQualificationEN());
+            templates.Add(BuildClientSummaryEN());
+            templates.Add(BuildQualificationFR());
+            templates.Add(BuildClientSummaryFR());
+            return templates;
         }
 
         // ----- Mechanical Test Report -----

@@ -156,28 +156,28 @@ namespace DataReporting.Services
                 dc.DrawRectangle(cardBg, null, new Rect(0, 88, w, h - 88 - 72));
 
                 // Eyebrow "DRAFT REPORT" / "TECHNICAL REPORT" above title
-                double eyebrowY = 88 + (h - 88 - 72) * 0.28;
+                double y = 88 + (h - 88 - 72) * 0.28;
                 var eyebrow = Text(_isDraft ? "DRAFT REPORT" : "TECHNICAL REPORT",
                                    10, _primary, bold: true);
                 eyebrow.MaxTextWidth = w - 2 * MarginH;
                 eyebrow.TextAlignment = TextAlignment.Center;
-                dc.DrawText(eyebrow, new Point(MarginH, eyebrowY));
-                eyebrowY += eyebrow.Height + 10;
+                dc.DrawText(eyebrow, new Point(MarginH, y));
+                y += eyebrow.Height + 10;
 
                 // Title with horizontal rule above and below
                 dc.DrawRectangle(_primary, null,
-                    new Rect(w * 0.22, eyebrowY, w * 0.56, 2));
-                eyebrowY += 14;
+                    new Rect(w * 0.22, y, w * 0.56, 2));
+                y += 14;
 
                 var title = Text(_document.Title ?? "Report", 30, _primary, bold: true);
                 title.MaxTextWidth = w - 2 * MarginH;
                 title.TextAlignment = TextAlignment.Center;
-                dc.DrawText(title, new Point(MarginH, eyebrowY));
-                eyebrowY += title.Height + 14;
+                dc.DrawText(title, new Point(MarginH, y));
+                y += title.Height + 14;
 
                 dc.DrawRectangle(_primary, null,
-                    new Rect(w * 0.22, eyebrowY, w * 0.56, 2));
-                eyebrowY += 28;
+                    new Rect(w * 0.22, y, w * 0.56, 2));
+                y += 28;
 
                 // Metadata rows (reference / date / revision / author / client)
                 double labelX = w * 0.24;
@@ -186,18 +186,18 @@ namespace DataReporting.Services
                 // same value.
                 double rowH = FooterH;
                 var m = _document.Metadata;
-                MetaRow(dc, labelX, valueX, eyebrowY, "Reference:", _document.Reference ?? "—");
-                MetaRow(dc, labelX, valueX, eyebrowY + rowH, "Date:", _document.CreatedAt.ToString("yyyy-MM-dd"));
-                MetaRow(dc, labelX, valueX, eyebrowY + rowH * 2, "Revision:",
+                MetaRow(dc, labelX, valueX, y, "Reference:", _document.Reference ?? "—");
+                MetaRow(dc, labelX, valueX, y + rowH, "Date:", _document.CreatedAt.ToString("yyyy-MM-dd"));
+                MetaRow(dc, labelX, valueX, y + rowH * 2, "Revision:",
                     _document.CurrentRevision ?? "1.0");
-                MetaRow(dc, labelX, valueX, eyebrowY + rowH * 3, "Author:",
+                MetaRow(dc, labelX, valueX, y + rowH * 3, "Author:",
                     _document.Author ?? "—");
                 // Client and Project keep fixed slots 4 and 5, so when Client is empty a gap is
                 // left above Project.
                 if (m != null && !string.IsNullOrEmpty(m.ClientName))
-                    MetaRow(dc, labelX, valueX, eyebrowY + rowH * 4, "Client:", m.ClientName);
+                    MetaRow(dc, labelX, valueX, y + rowH * 4, "Client:", m.ClientName);
                 if (m != null && !string.IsNullOrEmpty(m.ProjectName))
-                    MetaRow(dc, labelX, valueX, eyebrowY + rowH * 5, "Project:",
+                    MetaRow(dc, labelX, valueX, y + rowH * 5, "Project:",
                         m.ProjectName);
 
                 // Bottom band: client logo, status marker, page info right-aligned

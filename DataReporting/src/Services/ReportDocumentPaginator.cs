@@ -204,7 +204,7 @@ namespace DataReporting.Services
                 dc.DrawRectangle(_primary, null, new Rect(0, h - 72, w, 72));
 
                 // Client logo at the left edge, before the status marker
-                double labelEndX = MarginH;
+                double statusX = MarginH;
                 var clientLogo = GetClientLogo();
                 if (clientLogo != null)
                 {
@@ -215,13 +215,13 @@ namespace DataReporting.Services
                     dc.DrawImage(clientLogo, new Rect(MarginH, h - 72 + (72 - logoH) / 2, logoW, logoH));
                     // The status text starts 12 after the client logo, or at the margin when no
                     // logo is shown.
-                    labelEndX = MarginH + logoW + 12;
+                    statusX = MarginH + logoW + 12;
                 }
 
                 var statusMarker = Text(_isDraft ? "DRAFT — NOT FOR DISTRIBUTION" : "FINAL",
                     12, Brushes.White, bold: true);
                 dc.DrawText(statusMarker,
-                    new Point(labelEndX, h - 72 + (72 - statusMarker.Height) / 2));
+                    new Point(statusX, h - 72 + (72 - statusMarker.Height) / 2));
 
                 // The cover is always page 1, and the total includes the cover.
                 var pageInfo = Text($"Page 1 of {PageCount}", 10,

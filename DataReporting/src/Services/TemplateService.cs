@@ -247,7 +247,7 @@ namespace DataReporting.Services
             {
                 // Headers and every row get new lists, so editing a table in a report does not
                 // change the template's table.
-                var copy = new StatisticsTableBlock
+                return new StatisticsTableBlock
                 {
                     Id      = Guid.NewGuid().ToString(),
                     Order   = tbl.Order,
@@ -255,7 +255,6 @@ namespace DataReporting.Services
                     Headers = tbl.Headers != null ? new List<string>(tbl.Headers) : new List<string>(),
                     Rows    = DeepCopyRows(tbl.Rows)
                 };
-                return copy;
             }
 
             if (block is PageBreakBlock)
@@ -404,13 +403,13 @@ namespace DataReporting.Services
 
             // The result holds only built-in templates. User-saved templates stay in _custom and
             // are never merged into _builtIn.
-            var custom = new List<ReportTemplate>();
-            custom.AddRange(builtIn);
-            custom.Add(BuildQualificationEN());
-            custom.Add(BuildClientSummaryEN());
-            custom.Add(BuildQualificationFR());
-            custom.Add(BuildClientSummaryFR());
-            return custom;
+            var templates = new List<ReportTemplate>();
+            templates.AddRange(builtIn);
+            templates.Add(BuildQualificationEN());
+            templates.Add(BuildClientSummaryEN());
+            templates.Add(BuildQualificationFR());
+            templates.Add(BuildClientSummaryFR());
+            return templates;
         }
 
         // ----- Mechanical Test Report -----

@@ -243,14 +243,14 @@ namespace DataAnalysis.Services
                                         // _totalDurationSeconds, never shrink it. It uses
                                         // TotalSamples / SampleRate, or else the span of the first
                                         // and last timestamps.
-                                        double ch = 0;
+                                        double channelDur = 0;
                                         if (loaded.SampleRate > 0 && loaded.TotalSamples > 0)
-                                            ch = loaded.TotalSamples / loaded.SampleRate;
+                                            channelDur = loaded.TotalSamples / loaded.SampleRate;
                                         else if (loaded.Timestamps != null && loaded.Timestamps.Length >= 2)
-                                            ch = (loaded.Timestamps[loaded.Timestamps.Length - 1]
+                                            channelDur = (loaded.Timestamps[loaded.Timestamps.Length - 1]
                                                 - loaded.Timestamps[0]).TotalSeconds;
-                                        if (ch > _totalDurationSeconds)
-                                            _totalDurationSeconds = ch;
+                                        if (channelDur > _totalDurationSeconds)
+                                            _totalDurationSeconds = channelDur;
                                     }
 
                                     // Extract initial slice at current position and call subscriber

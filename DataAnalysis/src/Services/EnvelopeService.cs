@@ -216,15 +216,15 @@ namespace DataAnalysis.Services
             if (channel.SampleRate > 0)
                 return channel.SampleRate;
 
-            DateTime[] aTimestamps = channel.Timestamps;
-            if (aTimestamps == null || aTimestamps.Length < 2)
+            DateTime[] timestamps = channel.Timestamps;
+            if (timestamps == null || timestamps.Length < 2)
                 return 0;
 
-            double totalSeconds = (aTimestamps[aTimestamps.Length - 1] - aTimestamps[0]).TotalSeconds;
+            double totalSeconds = (timestamps[timestamps.Length - 1] - timestamps[0]).TotalSeconds;
             if (totalSeconds <= 0)
                 return 0;
 
-            return (aTimestamps.Length - 1) / totalSeconds;
+            return (timestamps.Length - 1) / totalSeconds;
         }
 
         // ================================================================

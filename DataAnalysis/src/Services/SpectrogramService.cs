@@ -69,9 +69,9 @@ namespace DataAnalysis.Services
             int numTimeSteps = (totalTimeSteps + timeStepSkip - 1) / timeStepSkip;
             int numFreqBins = (fullFreqBins + freqBinSkip - 1) / freqBinSkip;
 
-            double[] aTimeAxis = new double[numTimeSteps];
-            double[] aFreqAxis = new double[numFreqBins];
-            double[,] aAmplitudes = new double[numTimeSteps, numFreqBins];
+            double[] timeAxis = new double[numTimeSteps];
+            double[] freqAxis = new double[numFreqBins];
+            double[,] amplitudes = new double[numTimeSteps, numFreqBins];
 
             // Frequency axis: skip DC bin (bin 0) for display
             for (int fi = 0; fi < numFreqBins; fi++)
@@ -79,7 +79,7 @@ namespace DataAnalysis.Services
                 // Bin k = fi × skip + 1, so the highest bin is at most fftSize/2, which is the
                 // Nyquist bin. For example, with fftSize 1024 at 1000 Hz, fi = 0 is 0.98 Hz.
                 int k = fi * freqBinSkip + 1; // skip DC
-                aFreqAxis[fi] = k * sampleRate / fftSize;
+                freqAxis[fi] = k * sampleRate / fftSize;
             }
 
             // Temporary buffers for FFT
@@ -127,14 +127,14 @@ namespace DataAnalysis.Services
                     double ampLinear = (k == fftSize / 2 ? 1.0 : 2.0) * magnitude / fftSize;
 
                     // Convert to dB
-                    aAmplitudes[stepIdx, fi] = 20.0 * Math.Log10(ampLinear + 1e-10);
+                    amplitudes[stepIdx, fi] = 20.0 * Math.Log10(ampLinear + 1e-10);
                 }
 
                 // Compute center time for this step
                 int stepCenter = pos + fftSize / 2;
                 // The time comes from sample indices divided by the estimated rate, relative to
                 // the first sample, not from the timestamps.
-                aTimeAxis[stepIdx] = stepCenter / sampleRate;
+                timeAxis[stepIdx] = stepCenter / sampleRate;
 
                 stepIdx++;
                 stepCounter++;
@@ -142,9 +142,9 @@ namespace DataAnalysis.Services
 
             return new SpectrogramResult
             {
-                TimeAxis = aTimeAxis,
-                FreqAxis = aFreqAxis,
-                Amplitudes = aAmplitudes
+                TimeAxis = timeAxis,
+                FreqAxis = freqAxis,
+                Amplitudes = amplitudes
             };
         }
 

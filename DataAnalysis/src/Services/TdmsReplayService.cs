@@ -636,42 +636,42 @@ namespace DataAnalysis.Services
             if (sliceLength <= 0) return null;
 
             // Extract values
-            double[] aValues = new double[sliceLength];
-            Array.Copy(channelData.Values, (int)centeredStart, aValues, 0, sliceLength);
+            double[] values = new double[sliceLength];
+            Array.Copy(channelData.Values, (int)centeredStart, values, 0, sliceLength);
 
             // Extract timestamps
-            DateTime[] aTimestamps;
+            DateTime[] timestamps;
             // Stored timestamps are used only when they cover the whole slice. Otherwise they are
             // synthesised from the sample rate.
             if (channelData.Timestamps != null && channelData.Timestamps.Length >= centeredEnd)
             {
-                aTimestamps = new DateTime[sliceLength];
-                Array.Copy(channelData.Timestamps, (int)centeredStart, aTimestamps, 0, sliceLength);
+                timestamps = new DateTime[sliceLength];
+                Array.Copy(channelData.Timestamps, (int)centeredStart, timestamps, 0, sliceLength);
             }
             else
             {
                 // Compute timestamps from sample rate (relative)
-                aTimestamps = new DateTime[sliceLength];
+                timestamps = new DateTime[sliceLength];
                 // Without a valid start time, the timestamps are anchored to DateTime.Now, so they
                 // change from tick to tick. Without a rate, dt is 0 and every timestamp is equal.
                 DateTime baseTime = (hasRealTime ? channelData.StartTime : DateTime.Now) +
                     TimeSpan.FromSeconds(centeredStart / (channelData.SampleRate > 0 ? channelData.SampleRate : 1.0));
                 double dt = channelData.SampleRate > 0 ? 1.0 / channelData.SampleRate : 0;
                 for (int i = 0; i < sliceLength; i++)
-                    aTimestamps[i] = baseTime + TimeSpan.FromSeconds(i * dt);
+                    timestamps[i] = baseTime + TimeSpan.FromSeconds(i * dt);
             }
 
             // Unit is never null. An empty string replaces a missing unit.
             SignalMetadata meta = new SignalMetadata
             {
                 Unit = channelData.ChannelInfo.Unit ?? string.Empty,
-                AcquisitionTime = aTimestamps[0]
+                AcquisitionTime = timestamps[0]
             };
 
             return new SignalData(
                 channelData.ChannelInfo.ChannelName,
-                aValues,
-                aTimestamps,
+                values,
+                timestamps,
                 channelData.SampleRate,
                 meta);
         }

@@ -76,18 +76,18 @@ namespace DataAnalysis.Services
 
             // Only full windows are emitted, so up to window-1 trailing samples that do not fill a
             // window are dropped.
-            for (int center = startIdx; center + window - 1 <= endIdx; center += halfWindow)
+            for (int windowStart = startIdx; windowStart + window - 1 <= endIdx; windowStart += halfWindow)
             {
-                int windowEnd = center + window - 1;
+                int windowEnd = windowStart + window - 1;
 
-                double metricValue = ComputeMetric(values, center, window, metric);
+                double metricValue = ComputeMetric(values, windowStart, window, metric);
 
                 DateTime ts;
                 if (timestamps != null && timestamps.Length == n)
                 {
                     // Each tick value is halved before adding, so the sum cannot overflow a long
                     // near DateTime.MaxValue; the midpoint is off by at most one tick.
-                    long midTicks = (timestamps[center].Ticks / 2) + (timestamps[windowEnd].Ticks / 2);
+                    long midTicks = (timestamps[windowStart].Ticks / 2) + (timestamps[windowEnd].Ticks / 2);
                     ts = new DateTime(midTicks);
                 }
                 else
@@ -95,7 +95,7 @@ namespace DataAnalysis.Services
                     // Without timestamps the sample rate falls back to 1 Hz, so times become
                     // StartTime plus the sample index in seconds.
                     double sampleRate = (channel.SampleRate > 0) ? channel.SampleRate : 1.0;
-                    int centerOffset = center + (window / 2);
+                    int centerOffset = windowStart + (window / 2);
                     ts = channel.StartTime.AddSeconds(centerOffset / sampleRate);
                 }
 
